@@ -33,6 +33,8 @@ public class AppManager : MonoBehaviour
 
     public bool testForInternet = true;
 
+    public string testForInternetAddress = "74.125.79.99";
+
     public int testForInternetCount = 5;
 
     public int testForInternetDelay = 3;
@@ -236,7 +238,7 @@ public class AppManager : MonoBehaviour
 		float maxTime = 2;
 		while(true)
 		{
-            Ping testPing = new Ping("74.125.79.99");
+            Ping testPing = new Ping(testForInternetAddress);
 
 			timeTaken = 0;
 			while(!testPing.isDone)

@@ -21,7 +21,7 @@ public class Ability
 {
 	public enum AbilityType
 	{
-		Active, Player, Rare
+		None, Active, Player, Rare
 	}
 
 	public enum AbilityActiveKind
@@ -233,7 +233,11 @@ public class GameManager : MonoBehaviour
 
 	void EditorUpdate()
 	{
-
+		if(EditorAutoSetOrbColors)
+		{
+			EditorAutoSetOrbColors = false;
+			EditorAutoSetOrbColorsNow();
+		}
 	}
 
 	// Go to game

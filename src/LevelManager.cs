@@ -60,7 +60,7 @@ public class LevelManager : MonoBehaviour {
 	/// <summary>
 	/// The Difficulty kind to use.
 	/// </summary>
-	public GameManager.LevelDifficulty TestDifficultySetting = GameManager.LevelDifficulty.Easy;
+	public GameManager.LevelDifficulty TestDifficultySetting = GameManager.LevelDifficulty.Beginner;
 	/// <summary>
 	/// The test level index.
 	/// </summary>

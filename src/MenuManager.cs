@@ -347,6 +347,7 @@ public class MenuManager : MonoBehaviour {
 		// Selecting the section already shown does nothing, with no sound.
 		if (_selectedSection != section) {
 			_selectedSection = section;
+			AppManager.instance.currentScreenState = section.ToString();
 			SoundController.controller.PlaySound(SoundController.controller.ClickSound);
 			
 			if (_selectedSection == MenuSection.Play) {
@@ -451,7 +452,7 @@ public class MenuManager : MonoBehaviour {
 	}
 
 	private string GetTrainingText(PlayerController.TrainingStep step) {
-		return DataController.controller.gameData.training[(int)step].Name;
+		return DataController.controller.gameData.training.field[(int)step].Name;
 	}
 
 	private void OnCancelTraining() {
@@ -465,7 +466,7 @@ public class MenuManager : MonoBehaviour {
 	// --------------------------------------------------------------------------
 	#region Popup
 	
-	public void ShowPopup(string title, string body, bool okButton, bool cancelButton, bool progress=false,
+	public void ShowPopup(string title, string body, bool okButton=false, bool cancelButton=false, bool progress=false,
 							bool blackout=true, Action okCallback=null, Action cancelCallback=null) {
 		PopupRef.TitleTextRef.text = title;
 		PopupRef.BodyTextRef.text = body;
@@ -820,10 +821,10 @@ public class MenuManager : MonoBehaviour {
 	}
 
 	private void CheckForDifficultyUnlock() {
-		// Difficulties unlock in order: Normal plays unlock Expert, then Expert plays unlock
+		// Difficulties unlock in order: Beginner plays unlock Expert, then Expert plays unlock
 		// Insane. Only one step can happen per call.
 		if (PlayerController.controller.LevelDifficultyUnlocked == 0) {
-			if (PlayerController.controller.PlayedDifficultyLevels[(int)GameManager.LevelDifficulty.Normal] >= GameManager.instance.UnlockExpertPlayCount) {
+			if (PlayerController.controller.PlayedDifficultyLevels[(int)GameManager.LevelDifficulty.Beginner] >= GameManager.instance.UnlockExpertPlayCount) {
 				PlayerController.controller.LevelDifficultyUnlocked++;
 				
 				ShowUnlockedDifficultyPopup(GameManager.LevelDifficulty.Expert);
@@ -862,7 +863,7 @@ public class MenuManager : MonoBehaviour {
 		for (int i = 0; i < DifficultyButtonGroup.Buttons.Length; i++) {
 			Button diffButton = DifficultyButtonGroup.Buttons[i].Button;
 			// Buttons are enabled up to and including the unlocked difficulty index, so index 0
-			// (Normal) is always enabled.
+			// (Beginner) is always enabled.
 			if (i <= PlayerController.controller.LevelDifficultyUnlocked) {
 				diffButton.interactable = true;
 			} else {

@@ -75,7 +75,7 @@ public class PlayerAbility : MonoBehaviour
                     // Rare and dark orbs, the clicked orb itself, and hidden or inactive orbs are
                     // never returned.
                     if (orb != null && orb.gameObject.activeSelf && orb.IsVisible() && orb != ClickedOrb &&
-                        orb.RareKind == Orb.RareType.None && orb.DarkOrbType == Orb.DarkType.None)
+                        orb.RareKind == Ability.AbilityRareKind.None && orb.DarkOrbType == DarkOrb.DarkOrbType.None)
                     {
                         if (orb.Type == filterType || filterType == Orb.OrbType.None)
                         {

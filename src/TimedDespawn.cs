@@ -4,7 +4,7 @@ public class TimedDespawn : MonoBehaviour {
 
 	public float DespawnTime = 2f;
 
-	public void OnEnabled() {
+	public void OnEnable() {
 		Invoke ("Despawn",DespawnTime);	
 	}
 	

@@ -98,7 +98,7 @@ public class UpgradeAbilityCard : AbilityCard
 			
 			GameManager.instance.UnlockAbility(Type, AbilityIndex);
 			// Unlocked in game state first, then saved for this player.
-			PlayerController.controller.SaveAbilitySettings(Type, AbilityIndex);
+			PlayerController.controller.SaveAbilitySettings(Type, AbilityIndex, IsLocked);
 			
 			MenuManager.instance.OnUnlockedAbility();
 

@@ -1,0 +1,146 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SoundManager : MonoBehaviour
+{
+	[HideInInspector] public static bool createdInstance = false;
+	public static SoundManager instance = null;
+
+	public AudioSource soundTrackAudioSource;
+	public float fadeOutTime = 1f;
+
+	[HideInInspector] public bool musicMuted = false;
+	[HideInInspector] public bool soundEffectsMuted = false;
+
+	private List<AudioSource> _spawnedSources = new List<AudioSource>();
+	private HashSet<AudioSource> _fading = new HashSet<AudioSource>();
+
+	public virtual void Awake()
+	{
+		if(!createdInstance)
+		{
+			DontDestroyOnLoad(this);
+			instance = this;
+			createdInstance = true;
+			musicMuted = CryptoPlayerPrefs.GetInt("MusicMuted", 0) == 1;
+			soundEffectsMuted = CryptoPlayerPrefs.GetInt("SoundEffectsMuted", 0) == 1;
+		}
+		else
+		{
+			Destroy(gameObject);
+		}
+	}
+
+	public void SaveSettings()
+	{
+		CryptoPlayerPrefs.SetInt("MusicMuted", musicMuted ? 1 : 0);
+		CryptoPlayerPrefs.SetInt("SoundEffectsMuted", soundEffectsMuted ? 1 : 0);
+		CryptoPlayerPrefs.Save();
+	}
+
+	/// <summary>
+	/// Stops what is muted; fade lets the soundtrack fade out instead of cutting it.
+	/// </summary>
+	public void CheckForMuted(bool fade)
+	{
+		if(musicMuted && soundTrackAudioSource.isPlaying)
+		{
+			if(fade)
+			{
+				FadeOutSoundTrack();
+			}
+			else
+			{
+				soundTrackAudioSource.Stop();
+			}
+		}
+		if(soundEffectsMuted)
+		{
+			StopAllSpawnedSounds();
+		}
+	}
+
+	/// <summary>
+	/// The clip is set even while music is muted, so unmuting can play it.
+	/// </summary>
+	public void PlaySoundTrack(AudioClip clip)
+	{
+		_fading.Remove(soundTrackAudioSource);
+		soundTrackAudioSource.clip = clip;
+		if(!musicMuted)
+		{
+			soundTrackAudioSource.Play();
+		}
+	}
+
+	public void FadeOutSoundTrack()
+	{
+		StartCoroutine(FadeOut(soundTrackAudioSource));
+	}
+
+	/// <summary>
+	/// Plays the clip on a free effect source (made when none is free); nothing plays, and null is
+	/// returned, while sound effects are muted.
+	/// </summary>
+	public AudioSource PlaySound(AudioClip clip, float delay = 0f, float pitch = 1f, bool loop = false)
+	{
+		if(soundEffectsMuted)
+		{
+			return null;
+		}
+		AudioSource source = _spawnedSources.Find(s => !s.isPlaying && !_fading.Contains(s));
+		if(source == null)
+		{
+			source = gameObject.AddComponent<AudioSource>();
+			_spawnedSources.Add(source);
+		}
+		source.clip = clip;
+		source.pitch = pitch;
+		source.loop = loop;
+		source.PlayDelayed(delay);
+		return source;
+	}
+
+	public void DeSpawnLoopSound(AudioSource source, bool fade)
+	{
+		source.loop = false;
+		if(fade)
+		{
+			StartCoroutine(FadeOut(source));
+		}
+		else
+		{
+			source.Stop();
+		}
+	}
+
+	public void StopAllSpawnedSounds()
+	{
+		foreach(AudioSource source in _spawnedSources)
+		{
+			_fading.Remove(source);
+			source.Stop();
+		}
+	}
+
+	/// <summary>
+	/// Lowers the volume to nothing over fadeOutTime, then stops the source; a new play on the
+	/// source ends the fade. The volume is put back either way.
+	/// </summary>
+	private IEnumerator FadeOut(AudioSource source)
+	{
+		_fading.Add(source);
+		float startVolume = source.volume;
+		while(_fading.Contains(source) && source.volume > 0f)
+		{
+			source.volume = Mathf.Max(0f, source.volume - startVolume * Time.deltaTime / fadeOutTime);
+			yield return null;
+		}
+		if(_fading.Remove(source))
+		{
+			source.Stop();
+		}
+		source.volume = startVolume;
+	}
+}
