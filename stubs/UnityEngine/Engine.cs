@@ -56,6 +56,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			Cursor.visible = true;
 			Build(scene, false);
+			LoadPending();
 		}
 
 		public static void SetScreen(int width, int height)
@@ -139,7 +140,22 @@ namespace UnityEngine
 			List<KeyValuePair<Object, float>> due = destroys.FindAll(d => d.Value <= Time.time);
 			destroys.RemoveAll(d => d.Value <= Time.time);
 			due.ForEach(d => DestroyNow(d.Key));
-			if (levelToLoad != null)
+			LoadPending();
+			List<KeyValuePair<string, AsyncOperation>> loads = additive;
+			additive = new List<KeyValuePair<string, AsyncOperation>>();
+			foreach (KeyValuePair<string, AsyncOperation> a in loads)
+			{
+				Build(a.Key, true);
+				a.Value.isDone = true;
+			}
+			objects.RemoveAll(g => g.destroyed);
+			components.RemoveAll(c => c.destroyed);
+			coroutines.RemoveAll(c => c.done);
+		}
+
+		static void LoadPending()
+		{
+			while (levelToLoad != null)
 			{
 				string name = levelToLoad;
 				levelToLoad = null;
@@ -152,16 +168,6 @@ namespace UnityEngine
 				}
 				Build(name, false);
 			}
-			List<KeyValuePair<string, AsyncOperation>> loads = additive;
-			additive = new List<KeyValuePair<string, AsyncOperation>>();
-			foreach (KeyValuePair<string, AsyncOperation> a in loads)
-			{
-				Build(a.Key, true);
-				a.Value.isDone = true;
-			}
-			objects.RemoveAll(g => g.destroyed);
-			components.RemoveAll(c => c.destroyed);
-			coroutines.RemoveAll(c => c.done);
 		}
 
 		internal static void LoadLevel(string name)

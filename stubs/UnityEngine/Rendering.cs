@@ -16,19 +16,26 @@ namespace UnityEngine
 		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0f);
 		public RenderTexture targetTexture;
 
+		static Camera _main;
+		static int _mainFrame = -1;
+
 		public static Camera main
 		{
 			get
 			{
-				foreach (Camera c in (Camera[])FindObjectsOfType(typeof(Camera)))
+				if (_mainFrame == Time.frameCount && IsMain(_main))
 				{
-					if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera")
-					{
-						return c;
-					}
+					return _main;
 				}
-				return null;
+				_mainFrame = Time.frameCount;
+				_main = Array.Find((Camera[])FindObjectsOfType(typeof(Camera)), IsMain);
+				return _main;
 			}
+		}
+
+		static bool IsMain(Camera c)
+		{
+			return c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera";
 		}
 
 		public int pixelWidth { get { return (int)((targetTexture != null ? targetTexture.width : Screen.width) * rect.width); } }
