@@ -2147,7 +2147,7 @@ public class LevelManager : MonoBehaviour {
 				ability.transform.position = DragGroup.instance.transform.position;
 				ability.ClickedOrb = orb;
 				ability.AbilityOrbType = Orb.OrbType.None;
-				ability.Value = GameManager.instance.GetDarkOrb(DarkOrb.DarkOrbType.DarkBomb).Value;
+				ability.Value = GameManager.instance.GetDarkOrb(DarkOrb.DarkOrbType.DarkVortex).Value;
 				ability.Fire();
 			}
 			_darkOrbTriggeredCount++;

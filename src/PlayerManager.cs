@@ -14,6 +14,7 @@ public class PlayerManager : MonoBehaviour
 	public int RateGameResourceReward = 10;
 	public int BonusResourceForPlayingDaily = 5;
 	public int AdWatchResourceReward = 5;
+	public int StartingResources = 25;
 
 	[Header("Ads:")]
 	public bool ShowRewardAds = true;
@@ -89,7 +90,7 @@ public class PlayerManager : MonoBehaviour
 			CryptoPlayerPrefs.SetString("PlayerID", PlayerID);
 		}
 		IsNewPlayer = !CryptoPlayerPrefs.HasKey(PlayerID + "_UnspentResources");
-		_unspentResources = CryptoPlayerPrefs.GetInt(PlayerID + "_UnspentResources", 0);
+		_unspentResources = CryptoPlayerPrefs.GetInt(PlayerID + "_UnspentResources", StartingResources);
 		EarnedResources = CryptoPlayerPrefs.GetInt(PlayerID + "_EarnedResources", 0);
 		ShowAds = BoolFromInt(CryptoPlayerPrefs.GetInt(PlayerID + "_ShowAds", 1));
 		PlaysSinceAd = CryptoPlayerPrefs.GetInt(PlayerID + "_PlaysSinceAd", 0);
