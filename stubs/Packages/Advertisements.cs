@@ -42,7 +42,7 @@ namespace UnityEngine.Advertisements
 			bool ready = isReady(zoneId);
 			isShowing = ready;
 			Debug.Log(ready ? "Ads: showing zone " + zoneId : "Ads: not initialised, zone " + zoneId + " not shown");
-			AdRunner.After(ready ? 1f : 0f, () =>
+			Reign.Runner.After(ready ? 1f : 0f, () =>
 			{
 				isShowing = false;
 				if (options != null && options.resultCallback != null)
@@ -50,36 +50,6 @@ namespace UnityEngine.Advertisements
 					options.resultCallback(ready ? ShowResult.Finished : ShowResult.Failed);
 				}
 			});
-		}
-
-		private class AdRunner : MonoBehaviour
-		{
-			private static AdRunner runner;
-			private readonly List<(float at, int frame, Action job)> jobs = new List<(float at, int frame, Action job)>();
-
-			public static void After(float seconds, Action job)
-			{
-				if (runner == null)
-				{
-					GameObject holder = new GameObject("AdRunner");
-					DontDestroyOnLoad(holder);
-					runner = holder.AddComponent<AdRunner>();
-				}
-				runner.jobs.Add((Time.time + seconds, Time.frameCount, job));
-			}
-
-			private void Update()
-			{
-				for (int i = 0; i < jobs.Count; i++)
-				{
-					if (Time.time >= jobs[i].at && Time.frameCount > jobs[i].frame)
-					{
-						Action job = jobs[i].job;
-						jobs.RemoveAt(i--);
-						job();
-					}
-				}
-			}
 		}
 	}
 }

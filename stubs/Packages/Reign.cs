@@ -295,7 +295,7 @@ namespace Reign
 		{
 			if (runner == null)
 			{
-				GameObject holder = new GameObject("ReignRunner");
+				GameObject holder = new GameObject("ServiceRunner");
 				DontDestroyOnLoad(holder);
 				runner = holder.AddComponent<Runner>();
 			}
