@@ -1,6 +1,5 @@
 // Stand-in for Unity Ads (UnityEngine.Advertisements): after Initialize every zone is ready; a shown ad lasts one second of game time and finishes.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
