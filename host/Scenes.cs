@@ -68,6 +68,9 @@ public static class Scenes
 		mm.LoadingTextRef.text = "Loading...";
 		Fill(mm, mm.MenuGroup.transform, "TopBarButtonGroup", "BottomPlayerCredits", "BottomBarUIAlignRef", "AchievementsBtnIconButtonRef", "PlaySection", "UpgradesSection", "StoreSection");
 		Buttons(mm.TopBarButtonGroup, "Play", "Upgrades", "Store");
+		mm.BottomBarUIAlignRef.AlignJustified = UIAlign.UIAlignJustified.Center;
+		mm.BottomBarUIAlignRef.Spacing = 20;
+		mm.BottomBarUIAlignRef.UiElements = new[] { "Options", "Achievements", "About" }.Select(n => Get<RectTransform>(Add<Button>(n, mm.BottomBarUIAlignRef.transform).gameObject)).ToList();
 
 		Fill(mm, mm.PlaySection, "PlaySelectAbilityGrp", "PlaySelectLevelGrp", "PlayLevelAbilitiesBarRef");
 		Buttons(mm.PlayLevelAbilitiesBarRef, "Levels", "Abilities");
@@ -138,7 +141,7 @@ public static class Scenes
 		Camera cam = MainCamera(10);
 		ScreenSizeCameraSettings size = cam.gameObject.AddComponent<ScreenSizeCameraSettings>();
 		size.adjustCamera = cam;
-		size.cameraSettings = new[] { Settings.CameraSizes() };
+		size.cameraSettings = Settings.CameraSizes();
 		cam.gameObject.AddComponent<GameCamera>().CameraRef = cam;
 
 		Background bg = Add<Background>("Background", null);
@@ -227,6 +230,12 @@ public static class Scenes
 
 	static void Level(int n)
 	{
+		if (!Application.isPlaying)
+		{
+			// Opened on its own in the editor: a camera for the thumbnail and the project's folder it is saved in.
+			MainCamera(10);
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.dataPath, "Scenes", "Resources"));
+		}
 		Level level = Add<Level>("Level");
 		level.DifficultyLevelSettings = Settings.Difficulties(n);
 		level.CaptureImageLineMat = new Material(Shader.Find("Sprites/Default"));

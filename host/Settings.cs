@@ -48,6 +48,7 @@ public static class Settings
 		}
 
 		StoreController store = Make<StoreController>("StoreController");
+		store.AppleStoreSupported = false;
 		store.StoreItems = new[]
 		{
 			Item("credits_500", 0.99f, 500, false),
@@ -189,7 +190,7 @@ public static class Settings
 
 	static Ability Player(Ability.AbilityPlayerKind kind, params int[] values)
 	{
-		Ability a = NewAbility(kind.ToString().ToLower(), false, values);
+		Ability a = NewAbility(kind.ToString().ToLower(), kind == Ability.AbilityPlayerKind.Vortex, values);
 		a.PlayerKind = kind;
 		return a;
 	}
@@ -212,19 +213,25 @@ public static class Settings
 		};
 	}
 
-	public static CameraOrientationSettings CameraSizes()
+	static readonly DeviceManager.DeviceSize[] Wide = { DeviceManager.DeviceSize.Ratio_3x4, DeviceManager.DeviceSize.Ratio_2x3 };
+	static readonly DeviceManager.DeviceSize[] Narrow = { DeviceManager.DeviceSize.Ratio_10x16, DeviceManager.DeviceSize.Ratio_9x16 };
+
+	public static CameraOrientationSettings[] CameraSizes()
 	{
-		return new CameraOrientationSettings
+		return new[]
 		{
-			deviceSizes = AllSizes(),
-			portraitSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 10 },
-			landscapeSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 6 },
+			new CameraOrientationSettings { deviceSizes = Wide, portraitSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 8 }, landscapeSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 6 } },
+			new CameraOrientationSettings { deviceSizes = Narrow, portraitSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 10 }, landscapeSettings = new CameraSettings { changeOrthographicSize = true, orthographicSize = 6 } },
 		};
 	}
 
 	public static TransformSettings[] BackgroundSizes()
 	{
-		return new[] { new TransformSettings { deviceSizes = AllSizes(), changeScale = true, scale = new Vector3(12, 20, 1) } };
+		return new[]
+		{
+			new TransformSettings { deviceSizes = Wide, changeScale = true, scale = new Vector3(14, 16, 1) },
+			new TransformSettings { deviceSizes = Narrow, changeScale = true, scale = new Vector3(12, 20, 1) },
+		};
 	}
 
 	public static Color[] BackgroundColors()

@@ -98,9 +98,6 @@ public class AchievementController : AchievementManager
 							   PlayerController.controller.NewPlayerTrainingStep == PlayerController.TrainingStep.UnlockAbilities)
 							{	
 								progress = 1;
-
-								// Stop player training
-								PlayerController.controller.NewPlayerTraining = false;
 							}
 						}
 					}

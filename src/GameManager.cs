@@ -593,10 +593,8 @@ public class GameManager : MonoBehaviour
 			{
 				ability = getAbilities[i];
 
-				for(int j = 0; j < ability.Values.Length; ++j)
+				if(ability.ValueIndex >= 0)
 				{
-					// Checks the entry's own ValueIndex, not j, so one unlocked entry adds
-					// Values.Length to the count; for example 3 values gives 3.
 					if(!ability.Values[ability.ValueIndex].IsLocked)
 					{
 						progress++;

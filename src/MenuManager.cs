@@ -212,12 +212,13 @@ public class MenuManager : MonoBehaviour {
 		SetupPlaySection();
 		SetupUpgradesSection();
 		SetupStoreSection();
+		// Before the level list is built: selecting a level thumb sets the training flag.
+		CheckForEndTraining();
 
 		// The section must be chosen after the setup calls, since selecting the Play section
 		// builds the level list.
 		SelectSection(StartingSection);
 		CheckForStartTraining();
-		CheckForEndTraining();
 
 		// Setup RateGame Popup body text
 		string bodyText = DataController.controller.GetTextField("rategame_body");

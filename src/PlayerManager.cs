@@ -81,6 +81,19 @@ public class PlayerManager : MonoBehaviour
 		EventManager.instance.removeAllEventListeners(gameObject);
 	}
 
+	private void OnApplicationPause(bool paused)
+	{
+		if(paused)
+		{
+			Save();
+		}
+	}
+
+	private void OnApplicationQuit()
+	{
+		Save();
+	}
+
 	public virtual void Load()
 	{
 		PlayerID = CryptoPlayerPrefs.GetString("PlayerID", string.Empty);

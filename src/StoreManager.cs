@@ -316,6 +316,7 @@ public class StoreManager : MonoBehaviour {
 	/// </summary>
 	public void RateGameNow()
 	{
+		RateGameClosePopup();
 		// Marks the game as rated and grants the reward before the store opens, so the reward is
 		// given even if no review is written.
 		if(AppleStoreSupported || AndroidGooglePlaySupported)

@@ -46,9 +46,10 @@ namespace UnityEngine
 			get { return !Engine.editMode; }
 		}
 
+		// The host's edit mode is the editor outside play mode; the player never is.
 		public static bool isEditor
 		{
-			get { return false; }
+			get { return Engine.editMode; }
 		}
 
 		public static RuntimePlatform platform
@@ -170,7 +171,20 @@ namespace UnityEngine
 
 	public static class Cursor
 	{
-		public static bool visible = true;
+		static bool shown = true;
+
+		public static bool visible
+		{
+			get { return shown; }
+			set
+			{
+				if (shown != value)
+				{
+					Debug.Log("Cursor: " + (value ? "shown" : "hidden"));
+				}
+				shown = value;
+			}
+		}
 	}
 
 	public class YieldInstruction
