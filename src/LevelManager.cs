@@ -1388,7 +1388,7 @@ public class LevelManager : MonoBehaviour {
 			creditsEarned += creditsForPoints;
 			Debug.Log("Credits for points : " + creditsForPoints);
 			string modeName = DataController.controller.GetTextField((_currentLevelMode == LevelMode.Timed) ? "timed" : "survival");
-			EndGameLevelText.text = DataController.controller.GetTextField("level") + " " + (_thisLevelIndex+1) + " " + modeName;
+			EndGameLevelText.text = DataController.controller.GetTextField("level") + " " + _thisLevelIndex + " " + modeName;
 			// Accuracy must be strictly above the threshold, so exactly 80% does not complete the
 			// level.
 			_levelCompleted = (percCorrect > PercentAccuracyToComplete) ? true : false;

@@ -43,7 +43,7 @@ public class LevelPlayTests
 		Assert.DoesNotContain("IsInGroup=True", output);
 		Assert.True(Speed(output, 1) > Speed(output, 0));
 		Assert.Contains("TimeText: 00.00.000", output);
-		Assert.Contains("EndGameLevelText: Level 2 Timed", output);
+		Assert.Contains("EndGameLevelText: Level 1 Timed", output);
 		Assert.Contains("EndGameTimeText: 02.00.000", output);
 		Assert.Contains("Credits for time : 12", output);
 		Match acc = Regex.Match(output, @"EndGameAccuracyCountText: (\d+)/(\d+)");
@@ -67,7 +67,7 @@ public class LevelPlayTests
 		string output = HostRun.Run(ToLevel1 + "call UIButtonGroup SelectButton 1; set LevelManager StartingHealth 1000; call LevelManager ReadyToPlay; "
 			+ "wait 50; call LevelManager AddToHealth -1000; wait 3; show; call LevelManager FinishedGame; wait 3; show; show GameManager Levels", save);
 		Assert.Contains("Level Mode : Survival", output);
-		Assert.Contains("EndGameLevelText: Level 2 Survival", output);
+		Assert.Contains("EndGameLevelText: Level 1 Survival", output);
 		Assert.Contains("LeaderboardButtonTextRef: Best Times", output);
 		Assert.Contains("Credits for time : 5", output);
 		Assert.Contains("EndGameCompletedText: Level Not Completed", output);
