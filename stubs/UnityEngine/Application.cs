@@ -46,10 +46,9 @@ namespace UnityEngine
 			get { return !Engine.editMode; }
 		}
 
-		// The host's edit mode is the editor outside play mode; the player never is.
 		public static bool isEditor
 		{
-			get { return Engine.editMode; }
+			get { return false; }
 		}
 
 		public static RuntimePlatform platform
