@@ -138,7 +138,7 @@ public static class Scenes
 
 	static void Game()
 	{
-		Camera cam = MainCamera(5);
+		Camera cam = MainCamera(10);
 		ScreenSizeCameraSettings size = cam.gameObject.AddComponent<ScreenSizeCameraSettings>();
 		size.adjustCamera = cam;
 		size.cameraSettings = Settings.CameraSizes();

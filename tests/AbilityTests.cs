@@ -159,9 +159,7 @@ public class AbilityTests
 		[Fact]
 		public void AbilitiesTakeOnlyPlainVisibleActiveOrbsOfTheirColour()
 		{
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", HostRun.NewSave());
-			Engine.RegisterScene("AbilityRules", () => { });
-			Engine.Start("AbilityRules", false);
+			InProcess.Start();
 			Camera cam = new GameObject("Main Camera").AddComponent<Camera>();
 			cam.gameObject.tag = "MainCamera";
 			cam.orthographic = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 
 // Starts the built host program with its own save folder, types the lines and returns what it printed.
 public static class HostRun
@@ -36,5 +37,28 @@ public static class HostRun
 			}
 			return output.Result + error.Result;
 		}
+	}
+}
+
+// Starts a scene inside the test process as a new run of the game: its own save folder, and no manager kept from an earlier start.
+public static class InProcess
+{
+	public static string Start(string scene = "Empty", string save = null)
+	{
+		save = save ?? HostRun.NewSave();
+		foreach (Type t in typeof(GameManager).Assembly.GetTypes())
+		{
+			FieldInfo f = t.GetField("createdInstance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+			if (f != null)
+			{
+				f.SetValue(null, false);
+			}
+		}
+		typeof(Scenes).GetField("_managersMade", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", save);
+		Scenes.Register();
+		UnityEngine.Engine.RegisterScene("Empty", () => { });
+		UnityEngine.Engine.Start(scene, false);
+		return save;
 	}
 }

@@ -114,9 +114,7 @@ public class LevelPlayTests
 
 		static LevelManager Bare()
 		{
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", HostRun.NewSave());
-			Engine.RegisterScene("LevelPlayRules", () => { });
-			Engine.Start("LevelPlayRules", false);
+			InProcess.Start();
 			GameObject g = new GameObject("LevelManager");
 			g.SetActive(false);
 			LevelManager lm = g.AddComponent<LevelManager>();

@@ -141,9 +141,7 @@ public class PlayAndMenuTests
 	{
 		static GameManager Manager()
 		{
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", HostRun.NewSave());
-			Engine.RegisterScene("PlayAndMenuRules", () => { });
-			Engine.Start("PlayAndMenuRules", false);
+			InProcess.Start();
 			GameObject g = new GameObject("GameManager");
 			g.SetActive(false);
 			return g.AddComponent<GameManager>();

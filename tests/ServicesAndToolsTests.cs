@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -108,7 +107,7 @@ public class ServicesAndToolsTests
 		Assert.Contains("ActiveAbilities[0].Values[4].OrbType = Purple", edit);
 		Assert.DoesNotContain("ActiveAbilities[1].Values[4]", edit);
 
-		// The device-size settings apply when the game scene wakes: the camera is built at size 5 and the background at scale 1.
+		// The device-size settings apply when the game scene wakes: the background is built at scale 1.
 		string game = HostRun.Run("wait 3; call Popup Cancel; call MenuManager ShowSelectAbilitySection; wait 3; call MenuManager GoToGame; wait 5; "
 			+ "show Camera#0 orthographicSize; show Transform#15 localScale");
 		Assert.Equal(new[] { "10", "(12, 20, 1)" }, Regex.Matches(game, @"(?:orthographicSize|localScale) = (.+)").Select(m => m.Groups[1].Value.Trim()));
@@ -157,19 +156,14 @@ public class ServicesAndToolsTests
 	{
 		static void Empty()
 		{
-			Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", HostRun.NewSave());
-			Engine.RegisterScene("ServicesRules", () => { });
-			Engine.Start("ServicesRules", false);
+			InProcess.Start();
 		}
 
 		[Fact]
 		public void AchievementProgressCompletionCacheResetAndLeaderboardIds()
 		{
 			Empty();
-			AchievementManager.createdInstance = false;
-			TrackingManager.createdInstance = false;
 			GameManager.instance = null;
-			typeof(Reign.ScoreManager).Assembly.GetType("Reign.Runner").GetField("runner", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			new GameObject("GameManager").AddComponent<GameManager>();
 			new GameObject("Tracking").AddComponent<TrackingController>();
 			GameObject g = new GameObject("Achievements");

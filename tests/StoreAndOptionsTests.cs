@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -125,29 +124,11 @@ public class StoreAndOptionsTests
 	static void Quit()
 	{
 		Engine.Quit();
-		ResetStatics();
-	}
-
-	static void ResetStatics()
-	{
-		foreach (Type t in typeof(GameManager).Assembly.GetTypes())
-		{
-			FieldInfo f = t.GetField("createdInstance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-			if (f != null)
-			{
-				f.SetValue(null, false);
-			}
-		}
-		typeof(Scenes).GetField("_managersMade", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	static string StartMenu(string save = null)
 	{
-		save = save ?? HostRun.NewSave();
-		ResetStatics();
-		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", save);
-		Scenes.Register();
-		Engine.Start("_Menu", false);
+		save = InProcess.Start("_Menu", save);
 		Engine.Run(3);
 		return save;
 	}

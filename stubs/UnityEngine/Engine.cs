@@ -39,6 +39,12 @@ namespace UnityEngine
 
 		public static void Start(string scene, bool editMode)
 		{
+			// A new start ends the world of an earlier one in the same process; prefabs stay.
+			foreach (GameObject g in objects.FindAll(g => !g.asset))
+			{
+				g.destroyed = true;
+				g.components.ForEach(c => c.destroyed = true);
+			}
 			objects = new List<GameObject>();
 			components = new List<Component>();
 			pending = new List<Component>();
