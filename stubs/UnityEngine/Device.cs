@@ -9,13 +9,14 @@ namespace UnityEngine
 	{
 		volatile bool _done;
 		volatile int _time = -1;
+		Task _reply;
 
 		public Ping(string address)
 		{
 			IPAddress ip;
 			if (IPAddress.TryParse(address, out ip))
 			{
-				Task.Run(async () =>
+				_reply = Task.Run(async () =>
 				{
 					using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
 					{
@@ -30,7 +31,8 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isDone { get { return _done; } }
+		// The host runs frames faster than real time, so the first look waits for the reply (or the ping's own timeout).
+		public bool isDone { get { return _reply != null && ((System.IAsyncResult)_reply).AsyncWaitHandle.WaitOne(5000) && _done; } }
 		public int time { get { return _time; } }
 	}
 
