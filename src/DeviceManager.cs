@@ -9,9 +9,7 @@ public class DeviceManager : MonoBehaviour
 		Other
 	}
 
-	/// <summary>
-	/// Screen classes by the short side over the long side, e.g. 1080 x 1920 is Ratio_9x16.
-	/// </summary>
+	// Screen classes by the short side over the long side, e.g. 1080 x 1920 is Ratio_9x16.
 	public enum DeviceSize
 	{
 		Ratio_3x4,
@@ -40,9 +38,7 @@ public class DeviceManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The class whose ratio is nearest the screen's, in either orientation.
-	/// </summary>
+	// The class whose ratio is nearest the screen's, in either orientation.
 	public DeviceSize CurrentDeviceSize
 	{
 		get
@@ -75,9 +71,7 @@ public class DeviceManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Applies the quality of the first setting for this platform that lists this screen size.
-	/// </summary>
+	// Applies the quality of the first setting for this platform that lists this screen size.
 	private void ApplyDeviceSettings()
 	{
 		foreach(DeviceSetting setting in deviceSettings)

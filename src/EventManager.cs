@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Plain object, not a component, so it is there before any Awake dispatches through it.
-/// </summary>
+// Plain object, not a component, so it is there before any Awake dispatches through it.
 public class EventManager
 {
 	private class Listener
@@ -33,9 +31,7 @@ public class EventManager
 		}
 	}
 
-	/// <summary>
-	/// Works on a copy, so listeners may be added or removed by the methods it calls.
-	/// </summary>
+	// Works on a copy, so listeners may be added or removed by the methods it calls.
 	public void dispatchEvent(GameEvent evt)
 	{
 		List<Listener> list;

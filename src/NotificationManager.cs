@@ -9,9 +9,7 @@ public class NotificationManager : MonoBehaviour
 
 	private bool _allowNotifications = true;
 
-	/// <summary>
-	/// Kept in the saved data; turning it on schedules the reminders again, turning it off cancels them.
-	/// </summary>
+	// Saved; turning it on schedules the reminders again, off cancels them.
 	public bool allowNotifications
 	{
 		get { return _allowNotifications; }
@@ -49,9 +47,7 @@ public class NotificationManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Drops what an earlier run scheduled when notifications are not allowed.
-	/// </summary>
+	// Drops what an earlier run scheduled when notifications are not allowed.
 	public virtual void Start()
 	{
 		if(!allowNotifications)

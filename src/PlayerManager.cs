@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// Persistent singleton holding the player's saved progress: credits, ads state and the daily
-/// bonus, under a PlayerID made once and kept.
-/// </summary>
+// Saved progress (credits, ads, daily bonus) under a PlayerID made once and kept.
 public class PlayerManager : MonoBehaviour
 {
 	[HideInInspector] public static bool createdInstance = false;
@@ -32,10 +29,7 @@ public class PlayerManager : MonoBehaviour
 	private int _unspentResources;
 	private bool _firstLoadDone = false;
 
-	/// <summary>
-	/// A rise counts toward EarnedResources and sends RESOURCE_GAINED_EVENT with the rise under
-	/// "amount"; any change calls onResourceChange.
-	/// </summary>
+	// A rise adds to EarnedResources and sends RESOURCE_GAINED_EVENT with it under "amount".
 	public int UnspentResources
 	{
 		get { return _unspentResources; }
@@ -110,10 +104,7 @@ public class PlayerManager : MonoBehaviour
 		OnLoadDone();
 	}
 
-	/// <summary>
-	/// Gives the daily bonus when the last day played that was saved is an earlier day, saves, and
-	/// sends PLAYER_PROGRESS_FIRST_LOAD the first time.
-	/// </summary>
+	// Daily bonus when the saved last day played is an earlier day; PLAYER_PROGRESS_FIRST_LOAD once.
 	public virtual void OnLoadDone()
 	{
 		IsLoaded = true;
@@ -147,9 +138,7 @@ public class PlayerManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Deletes all saved data, keeping the PlayerID, and loads the progress again.
-	/// </summary>
+	// Deletes all saved data, keeping the PlayerID, and loads the progress again.
 	public void Wipe()
 	{
 		OnPreWipe();
@@ -173,9 +162,7 @@ public class PlayerManager : MonoBehaviour
 		return UnspentResources >= amount;
 	}
 
-	/// <summary>
-	/// True once ads are on and PlaysBetweenAds plays have passed; the count then starts again.
-	/// </summary>
+	// True once ads are on and PlaysBetweenAds plays have passed; the count then starts again.
 	public bool ShouldPlayAd()
 	{
 		if(ShowAds && PlaysSinceAd >= PlaysBetweenAds)

@@ -39,9 +39,7 @@ public class SoundManager : MonoBehaviour
 		CryptoPlayerPrefs.Save();
 	}
 
-	/// <summary>
-	/// Stops what is muted; fade lets the soundtrack fade out instead of cutting it.
-	/// </summary>
+	// Stops what is muted; fade lets the soundtrack fade out instead of cutting it.
 	public void CheckForMuted(bool fade)
 	{
 		if(musicMuted && soundTrackAudioSource.isPlaying)
@@ -61,9 +59,7 @@ public class SoundManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// The clip is set even while music is muted, so unmuting can play it.
-	/// </summary>
+	// The clip is set even while music is muted, so unmuting can play it.
 	public void PlaySoundTrack(AudioClip clip)
 	{
 		_fading.Remove(soundTrackAudioSource);
@@ -79,10 +75,7 @@ public class SoundManager : MonoBehaviour
 		StartCoroutine(FadeOut(soundTrackAudioSource));
 	}
 
-	/// <summary>
-	/// Plays the clip on a free effect source (made when none is free); nothing plays, and null is
-	/// returned, while sound effects are muted.
-	/// </summary>
+	// Plays on a free source (made when none is free); null while effects are muted.
 	public AudioSource PlaySound(AudioClip clip, float delay = 0f, float pitch = 1f, bool loop = false)
 	{
 		if(soundEffectsMuted)
@@ -124,10 +117,7 @@ public class SoundManager : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Lowers the volume to nothing over fadeOutTime, then stops the source; a new play on the
-	/// source ends the fade. The volume is put back either way.
-	/// </summary>
+	// Fades to silence over fadeOutTime, then stops; a new play ends the fade. The volume is put back.
 	private IEnumerator FadeOut(AudioSource source)
 	{
 		_fading.Add(source);

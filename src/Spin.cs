@@ -2,9 +2,7 @@ using UnityEngine;
 
 public class Spin : MonoBehaviour
 {
-	/// <summary>
-	/// Degrees a second about each axis.
-	/// </summary>
+	// Degrees a second about each axis.
 	public Vector3 speed = new Vector3(0, 0, 90f);
 	[HideInInspector]
 	public float multiplier = 1f;

@@ -13,9 +13,7 @@ public class StoreItem
 	public Sprite Icon;
 }
 
-/// <summary>
-/// A link for one platform, as StoreManager's more games list holds it.
-/// </summary>
+// A link for one platform, as StoreManager's more games list holds it.
 [Serializable]
 public class DeviceLink
 {

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 [RequireComponent(typeof(Text))]
-public class UIFadeText : MonoBehaviour {
-
+public class UIFadeText : MonoBehaviour
+{
 	public Text TextRef;
 	public float FromAlpha = 1f;
 	public float ToAlpha;
@@ -19,7 +19,7 @@ public class UIFadeText : MonoBehaviour {
 		get { return _fading; }
 	}
 
-	private void Start () 
+	private void Start()
 	{
 		if(FadeOnStart)
 		{
@@ -32,13 +32,8 @@ public class UIFadeText : MonoBehaviour {
 		if(TextRef && !_fading)
 		{
 			_fading = true;
-			iTween.ValueTo(gameObject, 
-				iTween.Hash("to", (IsForward ? ToAlpha : FromAlpha), 
-				            "from", (IsForward ? FromAlpha : ToAlpha), 
-				            "time", FadeTime, 
-				            "onupdate", "OnFadeUpdate", 
-				            "oncomplete", "OnFadeComplete")
-			);
+			iTween.ValueTo(gameObject, iTween.Hash("to", IsForward ? ToAlpha : FromAlpha, "from", IsForward ? FromAlpha : ToAlpha,
+				"time", FadeTime, "onupdate", "OnFadeUpdate", "oncomplete", "OnFadeComplete"));
 		}
 	}
 

@@ -23,9 +23,7 @@ public static class UtilityHelpers
 		return shuffled;
 	}
 
-	/// <summary>
-	/// RRGGBB, as a rich text colour tag takes it after the #.
-	/// </summary>
+	// RRGGBB, as a rich text colour tag takes it after the #.
 	public static string ColorToHex(Color color)
 	{
 		Color32 c = color;

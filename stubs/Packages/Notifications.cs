@@ -9,7 +9,6 @@ namespace UnityEngine.iOS
 		public DateTime fireDate;
 		public string alertAction;
 		public string alertBody;
-		public int applicationIconBadgeNumber;
 	}
 
 	public static class NotificationServices

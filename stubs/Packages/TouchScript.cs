@@ -8,7 +8,6 @@ namespace TouchScript
 {
 	public class TouchPoint
 	{
-		public int Id;
 		public Vector2 Position;
 	}
 
@@ -69,7 +68,7 @@ namespace TouchScript
 				Touch touch = Input.GetTouch(i);
 				if (touch.phase == TouchPhase.Began)
 				{
-					began.Add(new TouchPoint { Id = touch.fingerId, Position = touch.position });
+					began.Add(new TouchPoint { Position = touch.position });
 					Press press = new Press { Time = Time.time, Start = touch.position, Gestures = Hit(touch.position) };
 					presses[touch.fingerId] = press;
 					foreach (Gesture gesture in press.Gestures)

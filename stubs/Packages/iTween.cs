@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-	public enum EaseType { linear, easeInOutQuad, easeOutCirc, easeOutExpo, easeInBounce, easeOutBounce, easeOutElastic }
+	public enum EaseType { easeInOutQuad, easeOutCirc, easeOutExpo, easeInBounce, easeOutBounce, easeOutElastic }
 	public enum LoopType { none, loop, pingPong }
 
 	private enum Kind { Value, Scale, Move, Fade, Shake }
