@@ -92,8 +92,8 @@ public class PlayAndMenuTests
 	[Fact]
 	public void TrainingRunsFromTheMenuThroughLevelZeroToTheUnlockPopup()
 	{
-		StringBuilder lines = new StringBuilder("wait 3; show; call Popup Ok; wait 0.5; show; call Popup Ok; wait 2; show; call Popup Ok; wait 3; set LevelManager IsInvincible true; ");
-		for (int i = 0; i < 30; i++)
+		StringBuilder lines = new StringBuilder("wait 3; show; call Popup Ok; wait 0.5; show; call Popup Ok; wait 2; show; call Popup Ok; wait 3; set LevelManager StartingHealth 100000; set LevelManager CurrentHealth 100000; ");
+		for (int i = 0; i < 40; i++)
 		{
 			lines.Append("show; call Popup Ok; wait 5; ");
 		}

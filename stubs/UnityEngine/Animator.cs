@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator, keeping its parameters; the host gives it the controller's events (a message sent to the object a set time after a bool parameter takes a value).
+// Stand-in for the Unity engine: Animator; the host gives it the controller's events (a message sent to the object a set time after a bool parameter takes a value).
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,6 @@ namespace UnityEngine
 		}
 
 		[SerializeField] List<ControllerEvent> m_Events = new List<ControllerEvent>();
-		Dictionary<string, bool> _bools = new Dictionary<string, bool>();
 		List<KeyValuePair<float, string>> _pending = new List<KeyValuePair<float, string>>();
 
 		public void AddEvent(string parameter, bool value, float delay, string message)
@@ -26,7 +25,6 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value)
 		{
-			_bools[name] = value;
 			foreach (ControllerEvent e in m_Events)
 			{
 				if (e.parameter == name && e.value == value)
@@ -34,13 +32,6 @@ namespace UnityEngine
 					_pending.Add(new KeyValuePair<float, string>(Time.time + e.delay, e.message));
 				}
 			}
-		}
-
-		public bool GetBool(string name)
-		{
-			bool v;
-			_bools.TryGetValue(name, out v);
-			return v;
 		}
 
 		private void Update()

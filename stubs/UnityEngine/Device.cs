@@ -8,7 +8,6 @@ namespace UnityEngine
 	public sealed class Ping
 	{
 		volatile bool _done;
-		volatile int _time = -1;
 		Task _reply;
 
 		public Ping(string address)
@@ -21,11 +20,7 @@ namespace UnityEngine
 					using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
 					{
 						System.Net.NetworkInformation.PingReply reply = await ping.SendPingAsync(ip, 4000);
-						if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
-						{
-							_time = (int)reply.RoundtripTime;
-							_done = true;
-						}
+						_done = reply.Status == System.Net.NetworkInformation.IPStatus.Success;
 					}
 				});
 			}
@@ -33,7 +28,6 @@ namespace UnityEngine
 
 		// The host runs frames faster than real time, so the first look waits for the reply (or the ping's own timeout).
 		public bool isDone { get { return _reply != null && ((System.IAsyncResult)_reply).AsyncWaitHandle.WaitOne(5000) && _done; } }
-		public int time { get { return _time; } }
 	}
 
 	public static class SystemInfo
@@ -43,16 +37,9 @@ namespace UnityEngine
 
 	public static class QualitySettings
 	{
-		static int _level;
-
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
-			_level = index;
-		}
-
-		public static int GetQualityLevel()
-		{
-			return _level;
+			Debug.Log("Quality level: " + index);
 		}
 	}
 }

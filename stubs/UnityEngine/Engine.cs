@@ -16,7 +16,7 @@ namespace UnityEngine
 		static List<Component> pending = new List<Component>();
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<Invocation> invokes = new List<Invocation>();
-		static List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
+		static List<Object> destroys = new List<Object>();
 		static List<KeyValuePair<string, AsyncOperation>> additive = new List<KeyValuePair<string, AsyncOperation>>();
 		static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 		static string levelToLoad;
@@ -50,7 +50,7 @@ namespace UnityEngine
 			pending = new List<Component>();
 			coroutines = new List<Coroutine>();
 			invokes = new List<Invocation>();
-			destroys = new List<KeyValuePair<Object, float>>();
+			destroys = new List<Object>();
 			additive = new List<KeyValuePair<string, AsyncOperation>>();
 			touching = new HashSet<(Collider2D, Collider2D)>();
 			levelToLoad = null;
@@ -143,9 +143,9 @@ namespace UnityEngine
 				Each("OnDrawGizmos", true);
 			}
 			RunCoroutines(true);
-			List<KeyValuePair<Object, float>> due = destroys.FindAll(d => d.Value <= Time.time);
-			destroys.RemoveAll(d => d.Value <= Time.time);
-			due.ForEach(d => DestroyNow(d.Key));
+			List<Object> due = destroys;
+			destroys = new List<Object>();
+			due.ForEach(DestroyNow);
 			LoadPending();
 			List<KeyValuePair<string, AsyncOperation>> loads = additive;
 			additive = new List<KeyValuePair<string, AsyncOperation>>();
@@ -398,14 +398,14 @@ namespace UnityEngine
 			return any;
 		}
 
-		internal static void Destroy(Object o, float delay)
+		internal static void Destroy(Object o)
 		{
 			if (o is Component && !(o as Component).destroyed && o is Transform)
 			{
 				Debug.LogError("Destroying the transform component is not permitted.");
 				return;
 			}
-			destroys.Add(new KeyValuePair<Object, float>(o, Time.time + delay));
+			destroys.Add(o);
 		}
 
 		internal static void DestroyNow(Object o)

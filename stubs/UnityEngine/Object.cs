@@ -58,11 +58,11 @@ namespace UnityEngine
 			return name + " (" + GetType().FullName + ")";
 		}
 
-		public static void Destroy(Object obj, float t = 0f)
+		public static void Destroy(Object obj)
 		{
 			if (obj)
 			{
-				Engine.Destroy(obj, t);
+				Engine.Destroy(obj);
 			}
 		}
 
@@ -82,15 +82,7 @@ namespace UnityEngine
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			List<Object> found = new List<Object>();
-			if (type == typeof(GameObject))
-			{
-				found.AddRange(Engine.objects.FindAll(g => !g.asset && g.activeInHierarchy));
-			}
-			else
-			{
-				found.AddRange(Engine.components.FindAll(c => type.IsInstanceOfType(c) && !c.gameObject.asset && c.gameObject.activeInHierarchy));
-			}
+			List<Component> found = Engine.components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed && c.gameObject.activeInHierarchy);
 			Array result = Array.CreateInstance(type, found.Count);
 			for (int i = 0; i < found.Count; i++)
 			{
@@ -102,15 +94,6 @@ namespace UnityEngine
 		public static Object Instantiate(Object original)
 		{
 			return Clone(original);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object copy = Clone(original);
-			Transform t = copy is GameObject ? ((GameObject)copy).transform : ((Component)copy).transform;
-			t.position = position;
-			t.rotation = rotation;
-			return copy;
 		}
 
 		static Object Clone(Object original)

@@ -15,11 +15,6 @@ namespace UnityEngine
 			set { m_Mask = value; }
 		}
 
-		public static implicit operator int(LayerMask mask)
-		{
-			return mask.m_Mask;
-		}
-
 		public static implicit operator LayerMask(int value)
 		{
 			LayerMask mask = new LayerMask();

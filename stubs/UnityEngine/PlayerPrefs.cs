@@ -35,7 +35,7 @@ namespace UnityEngine
 						{
 							string[] part = line.Split('\t');
 							string key = Unescape(part[1]), text = Unescape(part[2]);
-							values[key] = part[0] == "i" ? int.Parse(text, CultureInfo.InvariantCulture) : part[0] == "f" ? float.Parse(text, CultureInfo.InvariantCulture) : (object)text;
+							values[key] = part[0] == "i" ? int.Parse(text, CultureInfo.InvariantCulture) : (object)text;
 						}
 					}
 				}
@@ -75,8 +75,8 @@ namespace UnityEngine
 			StringBuilder b = new StringBuilder();
 			foreach (KeyValuePair<string, object> kv in Values)
 			{
-				string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-				string text = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : kv.Value.ToString();
+				string type = kv.Value is int ? "i" : "s";
+				string text = kv.Value is int ? ((int)kv.Value).ToString(CultureInfo.InvariantCulture) : (string)kv.Value;
 				b.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(text)).Append('\n');
 			}
 			Directory.CreateDirectory(Application.persistentDataPath);
@@ -84,19 +84,12 @@ namespace UnityEngine
 		}
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 
 		public static int GetInt(string key, int defaultValue = 0)
 		{
 			object v;
 			return Values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
-		}
-
-		public static float GetFloat(string key, float defaultValue = 0f)
-		{
-			object v;
-			return Values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
 		}
 
 		public static string GetString(string key, string defaultValue = "")
@@ -108,12 +101,6 @@ namespace UnityEngine
 		public static bool HasKey(string key)
 		{
 			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
 		}
 
 		public static void DeleteAll()

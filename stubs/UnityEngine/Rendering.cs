@@ -449,7 +449,7 @@ namespace UnityEngine
 	{
 		public static Object Load(string path, Type type)
 		{
-			if (!Directory.Exists(Application.dataPath))
+			if (type != typeof(Sprite) || !Directory.Exists(Application.dataPath))
 			{
 				return null;
 			}
@@ -471,10 +471,6 @@ namespace UnityEngine
 				}
 				Texture2D texture = new Texture2D(info.Value.Width, info.Value.Height);
 				texture.name = Path.GetFileName(path);
-				if (type == typeof(Texture2D))
-				{
-					return texture;
-				}
 				return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			}
 			return null;
@@ -489,8 +485,6 @@ namespace UnityEngine
 		{
 			_text = text;
 		}
-
-		public string text { get { return _text; } }
 
 		public override string ToString()
 		{

@@ -135,7 +135,6 @@ namespace UnityEngine
 			get { return rotation.eulerAngles; }
 		}
 
-
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 q = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);

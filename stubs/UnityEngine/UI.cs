@@ -81,7 +81,6 @@ namespace UnityEngine.UI
 
 	public class RawImage : MaskableGraphic
 	{
-		public Texture texture;
 	}
 
 	public class Selectable : UIBehaviour
