@@ -156,16 +156,11 @@ namespace UnityEngine
 		}
 	}
 
+	// The host's device: a 1080 x 1920 portrait screen.
 	public static class Screen
 	{
-		static Screen()
-		{
-			width = 1080;
-			height = 1920;
-		}
-
-		public static int width { get; internal set; }
-		public static int height { get; internal set; }
+		public static int width { get { return 1080; } }
+		public static int height { get { return 1920; } }
 	}
 
 	public static class Cursor

@@ -65,12 +65,6 @@ namespace UnityEngine
 			LoadPending();
 		}
 
-		public static void SetScreen(int width, int height)
-		{
-			Screen.width = width;
-			Screen.height = height;
-		}
-
 		public static void TouchDown(float x, float y) { Input.Queue(0, x, y); }
 		public static void TouchMove(float x, float y) { Input.Queue(1, x, y); }
 		public static void TouchUp() { Input.Queue(2, 0, 0); }
