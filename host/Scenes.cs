@@ -53,6 +53,16 @@ public static class Scenes
 		return pool;
 	}
 
+	// A scrolling list of pooled items, laid out by its UIAlign.
+	static SpawnPool List(string name, Transform parent, string prefab, out RectTransform rect, out ScrollRect scroll, out UIAlign align)
+	{
+		SpawnPool pool = Pool(name, parent, prefab);
+		rect = Get<RectTransform>(pool.gameObject);
+		scroll = Get<ScrollRect>(pool.gameObject);
+		align = Get<UIAlign>(pool.gameObject);
+		return pool;
+	}
+
 	static void Menu()
 	{
 		if (!_managersMade)
@@ -87,11 +97,7 @@ public static class Scenes
 			d.ButttonRef = b.Button;
 			Fill(d);
 		}
-		SpawnPool levels = Pool("LevelList", mm.PlaySelectLevelGrp, "LevelThumb");
-		mm.PlaySelectLevelSpawnPoolRef = levels;
-		mm.PlaySelectLevelRectRef = Get<RectTransform>(levels.gameObject);
-		mm.PlaySelectLevelScrollRectRef = Get<ScrollRect>(levels.gameObject);
-		mm.PlaySelectLevelAlignRef = Get<UIAlign>(levels.gameObject);
+		mm.PlaySelectLevelSpawnPoolRef = List("LevelList", mm.PlaySelectLevelGrp, "LevelThumb", out mm.PlaySelectLevelRectRef, out mm.PlaySelectLevelScrollRectRef, out mm.PlaySelectLevelAlignRef);
 
 		Fill(mm, mm.UpgradesSection, "UpgradesFilterBarRef", "UpgradesTypeBarRef", "ProgressTextRef", "ActiveCardsGroupRef", "PlayerCardsGroupRef", "RareCardsGroupRef");
 		Fill(mm, mm.UpgradesFilterBarRef, "UpgradesFilterLockedButton", "UpgradesFilterNormalButton", "UpgradesFilterRareButton", "UpgradesFilterEpicButton", "UpgradesFilterLegendaryButton");
@@ -100,21 +106,9 @@ public static class Scenes
 			t.isOn = true;
 		}
 		Buttons(mm.UpgradesTypeBarRef, "Active", "Player", "Rare");
-		SpawnPool a = Pool("ActiveList", mm.ActiveCardsGroupRef, "UpgradeCard");
-		mm.ActiveUpgradesSpawnPoolRef = a;
-		mm.ActiveRectRef = Get<RectTransform>(a.gameObject);
-		mm.ActiveScrollRectRef = Get<ScrollRect>(a.gameObject);
-		mm.ActiveAlignRef = Get<UIAlign>(a.gameObject);
-		SpawnPool p = Pool("PlayerList", mm.PlayerCardsGroupRef, "UpgradeCard");
-		mm.PlayerUpgradesSpawnPoolRef = p;
-		mm.PlayerRectRef = Get<RectTransform>(p.gameObject);
-		mm.PlayerScrollRectRef = Get<ScrollRect>(p.gameObject);
-		mm.PlayerAlignRef = Get<UIAlign>(p.gameObject);
-		SpawnPool r = Pool("RareList", mm.RareCardsGroupRef, "UpgradeCard");
-		mm.RareUpgradesSpawnPoolRef = r;
-		mm.RareRectRef = Get<RectTransform>(r.gameObject);
-		mm.RareScrollRectRef = Get<ScrollRect>(r.gameObject);
-		mm.RareAlignRef = Get<UIAlign>(r.gameObject);
+		mm.ActiveUpgradesSpawnPoolRef = List("ActiveList", mm.ActiveCardsGroupRef, "UpgradeCard", out mm.ActiveRectRef, out mm.ActiveScrollRectRef, out mm.ActiveAlignRef);
+		mm.PlayerUpgradesSpawnPoolRef = List("PlayerList", mm.PlayerCardsGroupRef, "UpgradeCard", out mm.PlayerRectRef, out mm.PlayerScrollRectRef, out mm.PlayerAlignRef);
+		mm.RareUpgradesSpawnPoolRef = List("RareList", mm.RareCardsGroupRef, "UpgradeCard", out mm.RareRectRef, out mm.RareScrollRectRef, out mm.RareAlignRef);
 
 		SpawnPool store = Pool("StoreList", mm.StoreSection, "StoreItem");
 		mm.StoreItemsSpawnPoolRef = store;
