@@ -47,6 +47,8 @@ public static class Program
 			case "move": Engine.TouchMove(float.Parse(w[1]), float.Parse(w[2])); break;
 			case "release": Engine.TouchUp(); break;
 			case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); break;
+			case "axis": Engine.SetAxis(w[1], float.Parse(w[2])); break;
+			case "screen": Engine.SetScreen(int.Parse(w[1]), int.Parse(w[2])); break;
 			case "pause": Engine.Pause(bool.Parse(w[1])); break;
 			case "focus": Engine.Focus(bool.Parse(w[1])); break;
 			case "call": Inspector.Call(Inspector.Find(w[1]), w[2], w.Length > 3 ? string.Join(" ", w.Skip(3)) : null); break;

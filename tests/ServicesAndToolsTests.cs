@@ -107,10 +107,10 @@ public class ServicesAndToolsTests
 		Assert.Contains("ActiveAbilities[0].Values[4].OrbType = Purple", edit);
 		Assert.DoesNotContain("ActiveAbilities[1].Values[4]", edit);
 
-		// The device-size settings apply when the game scene wakes: the background is built at scale 1.
-		string game = HostRun.Run("wait 3; call Popup Cancel; call MenuManager ShowSelectAbilitySection; wait 3; call MenuManager GoToGame; wait 5; "
-			+ "show Camera#0 orthographicSize; show Transform#15 localScale");
-		Assert.Equal(new[] { "10", "(12, 20, 1)" }, Regex.Matches(game, @"(?:orthographicSize|localScale) = (.+)").Select(m => m.Groups[1].Value.Trim()));
+		// A 3:4 screen's settings apply when the game scene wakes (the scene's camera is 10, its background scale 1); turned to landscape, the camera follows.
+		string game = HostRun.Run("screen 1536 2048; wait 3; call Popup Cancel; call MenuManager ShowSelectAbilitySection; wait 3; call MenuManager GoToGame; wait 5; "
+			+ "show Camera#0 orthographicSize; show Transform#15 localScale; screen 1920 1080; wait 0.1; show Camera#0 orthographicSize");
+		Assert.Equal(new[] { "8", "(14, 16, 1)", "6" }, Regex.Matches(game, @"(?:orthographicSize|localScale) = (.+)").Select(m => m.Groups[1].Value.Trim()));
 	}
 
 	[Fact]
@@ -118,7 +118,7 @@ public class ServicesAndToolsTests
 	{
 		string o = HostRun.Run("wait 0.1; touch 540 672; wait 0.1; show Transform#5 position; release; wait 1; show Transform#5 position; show Transform#4 eulerAngles; "
 			+ "touch 156 1344; wait 0.05; release; wait 0.5; show MeshRenderer; touch 924 1344; wait 0.05; release; wait 0.1; show SpriteRenderer; show InputExample_Ball; "
-			+ "wait 100; show InputExample_Ball; key Space; wait 0.1; show", null, "Samples");
+			+ "wait 100; show InputExample_Ball; key Space; wait 0.1; show; axis Axis2 -0.8; wait 0.1; show", null, "Samples");
 		List<string> pieces = Regex.Matches(o, @"MeshRenderer#\d+ Cube .*material\.color=(\S+ \S+ \S+ \S+)").Select(m => m.Groups[1].Value).ToList();
 		Assert.Equal(8, pieces.Count);
 		Assert.Single(pieces.Distinct());
@@ -131,6 +131,7 @@ public class ServicesAndToolsTests
 		Assert.All(z, d => Assert.InRange(d, 0.05f, 3f));
 		Assert.Equal(3, Count(o, "InputExample_Ball#"));
 		Assert.Contains("InputMapper/InputText: Key/Button pressed Space", o);
+		Assert.Contains("InputMapper/InputText: Axis 2 of value -0.8", o);
 	}
 
 	[Fact]

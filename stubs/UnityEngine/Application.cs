@@ -156,11 +156,19 @@ namespace UnityEngine
 		}
 	}
 
-	// The host's device: a 1080 x 1920 portrait screen.
+	// The host's device: a 1080 x 1920 portrait screen unless the host sets another size, which holds from the next frame.
 	public static class Screen
 	{
-		public static int width { get { return 1080; } }
-		public static int height { get { return 1920; } }
+		internal static int nextWidth = 1080, nextHeight = 1920;
+
+		public static int width { get; private set; } = 1080;
+		public static int height { get; private set; } = 1920;
+
+		internal static void BeginFrame()
+		{
+			width = nextWidth;
+			height = nextHeight;
+		}
 	}
 
 	public static class Cursor

@@ -69,6 +69,8 @@ namespace UnityEngine
 		public static void TouchMove(float x, float y) { Input.Queue(1, x, y); }
 		public static void TouchUp() { Input.Queue(2, 0, 0); }
 		public static void PressKey(KeyCode key) { Input.QueueKey(key); }
+		public static void SetAxis(string name, float value) { Input.axes[name] = value; }
+		public static void SetScreen(int width, int height) { Screen.nextWidth = width; Screen.nextHeight = height; }
 
 		public static GameObject MakePrefab(GameObject root)
 		{
@@ -113,6 +115,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.BeginFrame();
+			Screen.BeginFrame();
 			Input.BeginFrame();
 			Starts();
 			if (!editMode)

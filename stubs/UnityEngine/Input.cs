@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (one finger that also drives mouse button 0, keys), Touch and KeyCode, fed by the host.
+// Stand-in for the Unity engine: Input (one finger that also drives mouse button 0, keys, axes held at the host's value), Touch and KeyCode, fed by the host.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -41,6 +41,7 @@ namespace UnityEngine
 		static List<Event> events = new List<Event>();
 		static List<KeyCode> queuedKeys = new List<KeyCode>();
 		static List<KeyCode> keys = new List<KeyCode>();
+		internal static Dictionary<string, float> axes = new Dictionary<string, float>();
 		static bool touching, down, up;
 		static Touch touch;
 
@@ -148,7 +149,8 @@ namespace UnityEngine
 
 		public static float GetAxis(string axisName)
 		{
-			return 0f;
+			float value;
+			return axes.TryGetValue(axisName, out value) ? value : 0f;
 		}
 	}
 }
