@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Collects orbs that touch its trigger. It registers itself in Level.instance.Vortexes on Awake,
-/// and a collider disabled in the scene starts the vortex disabled.
+/// Collects orbs that touch its trigger. A board vortex registers itself in Level.instance.Vortexes on
+/// Awake; the vortex of an AbilityVortex does not. A collider disabled in the scene starts the vortex disabled.
 /// </summary>
 [RequireComponent(typeof(Collider2D))]
 public class Vortex : MonoBehaviour {
@@ -34,8 +34,8 @@ public class Vortex : MonoBehaviour {
 	// Use this for initialization
 	void Awake() {
 
-		// Add to vortexes in level (also keep referennce to the collider for toggeling)
-		if(Level.instance) Level.instance.Vortexes.Add(this);
+		// Add to vortexes in level, unless it is an ability's vortex (also keep referennce to the collider for toggeling)
+		if(Level.instance && !(transform.parent && transform.parent.GetComponent<AbilityVortex>())) Level.instance.Vortexes.Add(this);
         _collider2D = gameObject.GetComponent<CircleCollider2D>();
         if (_collider2D && !_collider2D.enabled) {
 

@@ -52,7 +52,8 @@ public class AbilityTests
 			+ Level(4, 0, 12) + IntoVortex("RareKind", "NoCooldown") + "show LevelManager NoAbilityCooldown; show LevelManager CurrentAbilityCooldown; "
 			+ Level(4, 0, 16) + "set LevelManager CurrentHealth 10; " + IntoVortex("RareKind", "Life") + "show LevelManager CurrentHealth; "
 			+ Level(4, 0, 20) + IntoVortex("RareKind", "Invincible") + "show LevelManager IsInvincible; "
-			+ Level(4, 0, 0) + "show Vortex; " + IntoVortex("DarkOrbType", "VortexSwap") + "show Vortex; "
+			+ Level(4, 16, 0) + "set Vortex#0 Type Green; call Vortex#0 Setup; set Orb#0 Type Green; call Orb#0 Setup; set Orb#1 Type Red; call Orb#1 Setup; "
+			+ Tap + "show Vortex; " + IntoVortex("DarkOrbType", "VortexSwap") + "show Vortex; "
 			+ Level(4, 0, 0) + speed + IntoVortex("DarkOrbType", "SpeedUp") + speed
 			+ Level(4, 0, 0) + PickDark("DarkGroup") + "show DragGroup; show Orb; release; "
 			+ Level(4, 0, 0) + PickDark("DarkBomb") + "show AbilityBomb; wait 0.5; show Orb; release; "
