@@ -197,9 +197,10 @@ public class AbilityCard : MonoBehaviour {
 
 	public virtual void FlashCardType() {
 
-		// Resets first, so a repeated flash restarts from scale one and zero alpha.
+		// Resets first, so a repeated flash restarts from its rest scale and zero alpha.
 		OnFlashCardTypeComplete();
 		iTween.Stop(FlashRef.gameObject);
+		iTween.Stop(gameObject);
 		float newScale = _recScale * FlashScaleUp;
 		iTween.ScaleTo(FlashRef.gameObject, iTween.Hash(
 			"scale", new Vector3(newScale,newScale,newScale),
@@ -228,7 +229,7 @@ public class AbilityCard : MonoBehaviour {
 	}
 
 	public virtual void OnFlashCardTypeComplete() {
-        FlashRef.gameObject.transform.localScale = Vector3.one;
+        FlashRef.gameObject.transform.localScale = Vector3.one * _recScale;
         OnFlashCardTypeUpdate(0);
 	}
 

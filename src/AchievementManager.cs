@@ -201,7 +201,8 @@ public class AchievementManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears the in-progress flag before branching, so both outcomes allow another Login call.
+    /// Clears the in-progress flag before branching, so both outcomes allow another Login call; a
+    /// failure also drops the pending popup action, as a failed init does.
     /// </summary>
     public virtual void OnAuthenticated(bool succeeded, string errorMessage)
     {
@@ -232,6 +233,7 @@ public class AchievementManager : MonoBehaviour
         }
         else
         {
+            CallbackAction = LoginCallbackAction.None;
             authenticated = false;
             Debug.Log("Failed to authenticate : " + errorMessage );
             EventManager.instance.dispatchEvent(new GameEvent(GameEvent.SOCIAL_FAILED_AUTHENTICATION_EVENT));

@@ -147,11 +147,11 @@ public class AdsManager : MonoBehaviour
 	
 	/// <summary>
 	/// Returns whether the zone is ready even if no ad is shown because one is already playing.
-	/// Needs OnAppLoaded to have set _currentAdsIds first.
+	/// Before OnAppLoaded has set _currentAdsIds, or where ads are unsupported, no zone is ready.
 	/// </summary>
 	public bool ShowAd()
 	{
-        bool showLoaded = Advertisement.isReady(_currentAdsIds.DefaultAdZoneID);
+        bool showLoaded = _currentAdsIds != null && Advertisement.isReady(_currentAdsIds.DefaultAdZoneID);
         if(showLoaded)
         {
             if(!Advertisement.isShowing)
@@ -204,7 +204,7 @@ public class AdsManager : MonoBehaviour
 	
 	public bool ShowRewardAd()
 	{		
-        bool showLoaded = Advertisement.isReady(_currentAdsIds.RewardAdZoneID);
+        bool showLoaded = _currentAdsIds != null && Advertisement.isReady(_currentAdsIds.RewardAdZoneID);
         if(showLoaded)
         {            
             if(!Advertisement.isShowing)

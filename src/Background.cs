@@ -39,7 +39,7 @@ public class Background : MonoBehaviour
 
     private void Start()
     {
-        if (StartWithRandomColor)
+        if (StartWithRandomColor && Colors.Length > 0)
         {
             // Sets a random colour at once so the first fade starts from a random colour.
             OnFadeUpdate(GetRandomColor());

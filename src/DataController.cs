@@ -173,9 +173,8 @@ public class DataController : DataManager
 		// Null safety
 		if(returnAbility == null)
 		{
-			// A missing id returns an empty entry instead of null, and its null name then reaches
-			// ConvertLineBreaks.
-			returnAbility = new XMLAbility();
+			// A missing id returns an entry with empty text instead of null.
+			returnAbility = new XMLAbility { name = string.Empty, description = string.Empty };
 			Debug.Log("Could not find text for : " + ID + " " + Type.ToString() + " ability!");
 		}
 		
@@ -208,7 +207,7 @@ public class DataController : DataManager
 		// Null safety
 		if(returnAbility == null)
 		{
-			returnAbility = new XMLAbility();
+			returnAbility = new XMLAbility { name = string.Empty, description = string.Empty };
 			Debug.Log("Could not find text for : " + Type.ToString() + " dark orb ability!");
 		}
 

@@ -48,6 +48,7 @@ public class DataManager : MonoBehaviour
         {
             CurrentLanguage = "English";
         }
+        LanguageIndex = GetIndexBasedOnName(CurrentLanguage);
     }
     
 	public virtual void LoadLanguage(string name)

@@ -487,8 +487,9 @@ public class DragGroup : MonoBehaviour
             orb = Orbs[i];
             currentPoints = 0;
             
-            // no amount added to group points if it's rare, thats the point of a rare
-            if (orb.RareKind == Ability.AbilityRareKind.None && !orb.IsDarkVoided)
+            // no amount added to group points if it's rare, thats the point of a rare; a voided
+            // DarkGroup orb still comes in, so the group stays dark
+            if (orb.RareKind == Ability.AbilityRareKind.None && (!orb.IsDarkVoided || orb.DarkOrbType == DarkOrb.DarkOrbType.DarkGroup))
             {
                 // An orb's position in the list scales its points: with GroupMultiplier 1, the
                 // third orb gets ×3. Rare and voided orbs skip this, but their slot still counts.
@@ -536,9 +537,9 @@ public class DragGroup : MonoBehaviour
                 orb = Orbs[i];
                 orb.CurrentMultiplier = 1;
                 orb.GroupMultiplier = 1;
-                // The sign flips on every call. IsDarkVoided only keeps these orbs out of scoring,
-                // so a second pass while the group is dark flips the value back.
-                orb.CurrentPointValue *= -1;
+                // The value turns negative once; a later pass while the group is dark keeps it
+                // negative.
+                orb.CurrentPointValue = -Mathf.Abs(orb.CurrentPointValue);
                 orb.Type = Orb.OrbType.None;
                 orb.IsDarkVoided = true;
                 orb.Setup();
@@ -682,9 +683,9 @@ public class DragGroup : MonoBehaviour
                 
                 avgOrb = GameManager.instance.GetOrbColor(orb.Type);
                 
-                // A null from GetOrbColor is replaced with a new instance, so the fields below can
-                // be set on it.
-                if (avgOrb == null)
+                // A null from GetOrbColor, or the shared entry of a rare or dark orb, is replaced
+                // with a new instance, so the fields below can be set on it.
+                if (avgOrb == null || orb.RareKind != Ability.AbilityRareKind.None || orb.DarkOrbType != DarkOrb.DarkOrbType.None)
                 {
                     avgOrb = new OrbColor();
                 }

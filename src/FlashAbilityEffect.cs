@@ -49,7 +49,7 @@ public class FlashAbilityEffect : Effect
         IconFlashSprite.color = color;
         IconFlashSprite.sprite = (Sprite)setValue;
 
-        iTween.Stop(IconFlashSprite.gameObject);
+        iTween.Stop(this.gameObject);
 
         IconFlashSprite.enabled = true;
 

@@ -15,9 +15,7 @@ public class GameCamera : MonoBehaviour
             Matrix4x4 temp = Gizmos.matrix;
             Gizmos.matrix = Matrix4x4.TRS( transform.position, transform.rotation, Vector3.one );
             
-            // This reads the Camera on this object while the sizes come from CameraRef, so both
-            // should be the same camera.
-            if (GetComponent<Camera>().orthographic)
+            if (CameraRef.orthographic)
             {
                 float spread = CameraRef.farClipPlane - CameraRef.nearClipPlane;
                 // An orthographic box sits between the clip planes: near 0.3, far 1000 gives a

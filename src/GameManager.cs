@@ -573,6 +573,12 @@ public class GameManager : MonoBehaviour
 			}
 		}
 
+		// With only the ignored ability to choose from, it is dealt again
+		if(getValidAbilityIndexes.Count == 0 && ignoreIndex >= 0)
+		{
+			getValidAbilityIndexes.Add(ignoreIndex);
+		}
+
 		// Return fully random ability from the valid list
 		Ability returnAbility = abilities[getValidAbilityIndexes[UnityEngine.Random.Range(0, getValidAbilityIndexes.Count)]];
 		return returnAbility;

@@ -80,10 +80,10 @@ public class Level : MonoBehaviour
     
     void Start()
     {
-        if (Application.isPlaying)
+        if (Application.isPlaying && LevelManager.instance)
         {
-            // Runs only in play mode, after the redirect above, so LevelManager is expected to
-            // exist by now.
+            // Runs only in play mode, and not in a level opened on its own, whose redirect to
+            // "_Game" takes effect at the end of the frame.
             LevelManager.instance.OnLevelIsLoaded();
         }
     }
@@ -213,6 +213,7 @@ public class Level : MonoBehaviour
 
         // get png info as bytes
         byte[] bytes = image_tex.EncodeToPNG();
+        DestroyImmediate(image_tex);
         
         // scene name
         string levelName = Application.loadedLevelName;

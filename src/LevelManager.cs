@@ -717,9 +717,9 @@ public class LevelManager : MonoBehaviour {
 		while (!_levelLoad.isDone) {
 			yield return _levelLoad.isDone;
 			// Unity reports load progress that stops short of 1, so the bar is scaled to progress
-			// minus 0.5. A progress of 0.9 draws at 0.4, and the timed fill below then takes over
-			// from 0.5.
-			ProgressBar.transform.localScale = new Vector3(_levelLoad.progress - 0.5f, 1f, 1f);
+			// minus 0.5, and stays empty below that. A progress of 0.9 draws at 0.4, and the timed
+			// fill below then takes over from 0.5.
+			ProgressBar.transform.localScale = new Vector3(Mathf.Max(_levelLoad.progress - 0.5f, 0f), 1f, 1f);
 		}
 		// fake extra loading time
 		if ((UseTestSettings && !TestSkipLoading) || !UseTestSettings) {
@@ -888,7 +888,7 @@ public class LevelManager : MonoBehaviour {
 			_lastDarkOrbSpawn = -100f;
 			_darkOrbSpawnTime = 5f;
 		} else {
-			_lastDarkOrbSpawn = Time.time - (_spawnRareTime * 0.5f);
+			_lastDarkOrbSpawn = Time.time - (_darkOrbSpawnTime * 0.5f);
 		}
 
 		_darkOrbTriggeredCount = 0;
@@ -963,7 +963,7 @@ public class LevelManager : MonoBehaviour {
 	/// <param name="paused">If set to <c>true</c> paused.</param>
 	void OnApplicationPause (bool paused) {
 		// The game pauses when the app is backgrounded.
-		if (GameManager.instance.Playing && paused) {
+		if (GameManager.instance.Playing && paused && !GameManager.instance.Paused) {
 			GameManager.instance.Paused = true;
 			OnPauseChange();
 		}
@@ -1444,9 +1444,9 @@ public class LevelManager : MonoBehaviour {
 			LeaderboardButtonTextRef.text = DataController.controller.GetTextField((_currentLevelMode == LevelMode.Survival) ? "besttimes" : "topscores");
 			
 			int diffInt = (int)_levelSettings.Difficulty;
-			// This writes the completed flag for this difficulty, so a failed replay sets it back
-			// to false.
-			GameManager.instance.Levels[GameManager.instance.CurrentLevel].DifficultyCompleted[diffInt] = _levelCompleted;
+			// This sets the completed flag for this difficulty; a failed replay keeps an earlier
+			// completion.
+			GameManager.instance.Levels[GameManager.instance.CurrentLevel].DifficultyCompleted[diffInt] |= _levelCompleted;
 			// if level completed and next level is locked, unlock it
 			if (_levelCompleted && GameManager.instance.CurrentLevel != GameManager.instance.Levels.Length - 1) {
 				if (!PlayerController.controller.NewPlayerTraining) {
@@ -1902,10 +1902,10 @@ public class LevelManager : MonoBehaviour {
 		} else if (CurrentActiveAbility.ActiveKind == Ability.AbilityActiveKind.Attract) {
 			DragGroup.instance.MaxAttractRange = activeValue.Value;
 		} else if (CurrentActiveAbility.ActiveKind == Ability.AbilityActiveKind.ReduceCooldown) {
-			// This lowers the base cooldown for this level. CurrentAbilityCooldown was copied
-			// before SetupAbilities ran, so the lower value takes effect from the first
-			// no-cooldown rare onward.
+			// This lowers the base cooldown for this level, and the current cooldown that was
+			// copied from it before SetupAbilities ran.
 			AbilityCooldownTime -= activeValue.Value;
+			CurrentAbilityCooldown = AbilityCooldownTime;
 		} else if (CurrentActiveAbility.ActiveKind == Ability.AbilityActiveKind.Multiplier) {
 			_allPointsMultiplierBonus += activeValue.Value;
 		} else if (CurrentActiveAbility.ActiveKind == Ability.AbilityActiveKind.Shield) {

@@ -112,7 +112,7 @@ public class LevelThumb : MonoBehaviour
 	{
 		iTween.Stop(gameObject);
 		iTween.Stop(FlashRef.gameObject);
-		FlashRef.gameObject.transform.localScale = Vector3.one;
+		FlashRef.gameObject.transform.localScale = Vector3.one * _recScale;
 		OnFlashUpdate(0);
 		FlashRef.enabled = false;
 	}

@@ -278,8 +278,8 @@ public class MenuManager : MonoBehaviour {
 			canSpend = true;
 
 			// Reaching exactly zero credits shows the out of credits popup once, right after the
-			// spend that emptied the balance.
-			if (PlayerController.controller.UnspentResources == 0) {
+			// paid spend that emptied the balance; a free shuffle shows nothing.
+			if (cost > 0 && PlayerController.controller.UnspentResources == 0) {
 				ShowPopup(	DataController.controller.GetTextField("outofcredits_title"),
 							DataController.controller.GetTextField("outofcredits_body"), true, false);
 			}
@@ -540,7 +540,9 @@ public class MenuManager : MonoBehaviour {
 
 			// On the first level while training is on? Start training!
 			if (checkForTraining && (GameManager.instance.CurrentLevel == 0) && (PlayerController.controller.NewPlayerTraining)) {
+				// OnStartTraining shows this section itself, so it is not set up twice.
 				OnStartTraining();
+				return;
 			}
 
 			PlaySelectAbilityGrp.gameObject.SetActive(true);

@@ -179,7 +179,8 @@ public class PlayerController : PlayerManager {
     }
 
     /// <summary>
-    /// Stores the lock state at each ability's current ValueIndex.
+    /// Stores the lock state at each ability's current ValueIndex, under its AbilityIndex as
+    /// LoadAbilitySetting reads it.
     /// </summary>
     public void SaveAllAbilitySettings(System.Collections.Generic.List<Ability> abilities, Ability.AbilityType type){
         Ability ability = null;
@@ -187,7 +188,7 @@ public class PlayerController : PlayerManager {
         for(int i = 0; i < abilities.Count; i++){
             ability = abilities[i];
             locked = ability.Values[ability.ValueIndex].IsLocked;
-            SaveAbilitySettings(type, i, locked);
+            SaveAbilitySettings(type, ability.AbilityIndex, locked);
         }
         CryptoPlayerPrefs.Save();
     }

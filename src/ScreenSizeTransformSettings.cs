@@ -53,9 +53,8 @@ public class ScreenSizeTransformSettings : MonoBehaviour
 			}
 			if(usedSettings.changeRotation)
 			{
-				// Rotate is relative, so each application adds the rotation on top of the current
-				// one.
-				transform.Rotate(usedSettings.rotation);
+				// Sets the rotation, so applying the settings again gives the same orientation.
+				transform.localRotation = Quaternion.Euler(usedSettings.rotation);
 			}
 			if(usedSettings.changeScale)
 			{

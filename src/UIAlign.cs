@@ -128,11 +128,11 @@ public class UIAlign : MonoBehaviour
 			{
 				// Drops the trailing spacing; e.g. widths 100 and 50 with Spacing 10 end at 170,
 				// giving TotalSize 160.
-				TotalSize = startPos.y - Spacing;
+				TotalSize = Mathf.Abs(startPos.y) - Spacing;
 			}
 			else
 			{
-				TotalSize = startPos.x - Spacing;
+				TotalSize = Mathf.Abs(startPos.x) - Spacing;
 			}
 
 			if(AlignJustified == UIAlignJustified.Center)
