@@ -94,7 +94,7 @@ public class AbilityTests
 			+ Level(4, 4, 0) + "show DragGroup MaxOrbHoldCount; " + red + Tap + "wait 3; show Orb#2 Type; "
 			+ Level(8, 8, 0) + "show DragGroup MaxAttractRange; " + red + Tap + "wait 1.5; show Orb; "
 			+ Level(16, 12, 0) + "set Vortex#0 Type Red; call Vortex#0 Setup; " + red + Tap + "show Orb; wait 4; show; "
-			+ Level(12, 16, 0) + "show LevelManager AbilityCooldownTime; " + red + Tap + "show AbilityVortex; show Orb; "
+			+ Level(12, 16, 0) + "show LevelManager AbilityCooldownTime; show LevelManager CurrentAbilityCooldown; " + red + Tap + "show AbilityVortex; show Orb; "
 			+ Level(20, 20, 0) + red + "touch " + Orb0 + "; wait 0.1; move " + Orb1 + "; wait 0.1; release; wait 0.1; touch " + Orb1
 			+ "; wait 0.1; release; wait 0.2; show AbilityBomb; show Orb");
 		Assert.Contains("Active Ability : Normal Red bonus : 2", output);
@@ -108,6 +108,7 @@ public class AbilityTests
 		Assert.Equal(2, Regex.Matches(Round(output, 3), @"Type=Red .*CurrentOrbState=Wiped").Count);
 		Assert.Contains("ScoreText: 00000100", Round(output, 3));
 		Assert.Contains("AbilityCooldownTime = 9", output);
+		Assert.Contains("CurrentAbilityCooldown = 9", output);
 		Assert.Matches(@"AbilityVortex#0 .*AbilityOrbType=Red .*Fired=True", output);
 		Assert.Matches(@"Orb#\d Orb\(Clone\) .*Type=Red .*CurrentOrbState=SuckedUp", Round(output, 4));
 		Assert.DoesNotMatch(@"Type=Blue .*CurrentOrbState=SuckedUp", Round(output, 4));
@@ -122,10 +123,14 @@ public class AbilityTests
 		string output = HostRun.Run("wait 3; " + Level(4, 0, 4) + "wait 1; set Orb#0 Type Blue; call Orb#0 Setup; set Orb#1 Type Blue; call Orb#1 Setup; "
 			+ "set Orb#2 RareKind GroupBonus; set Orb#2 Type None; call Orb#2 Setup; set Orb#4 DarkOrbType DarkGroup; set Orb#4 Type None; call Orb#4 Setup; "
 			+ "touch 279 1600; wait 0.1; move 540 1600; wait 0.1; show DragGroup GroupPoints; move 801 1600; wait 0.1; show DragGroup GroupPoints; "
-			+ "move 540 1790; wait 0.2; show DragGroup GroupPoints; show DragGroup; show Orb");
+			+ "move 540 1790; wait 0.2; show DragGroup GroupPoints; show DragGroup; show Orb; move 801 1790; wait 0.2; move 279 1790; wait 0.2; show DragGroup; show Orb");
+		int more = output.LastIndexOf("DragGroup#0");
 		Assert.Equal(new[] { 75f, 150f, 0f }, new[] { F(output, "GroupPoints", 0), F(output, "GroupPoints", 1), F(output, "GroupPoints", 2) });
 		Assert.Matches(@"DragGroup#0 .*GroupMultiplier=1 .*GroupIsDark=True", output);
-		Assert.Equal(2, Regex.Matches(output, @"DragGroup/Orb\(Clone\) .*Type=None RareKind=None DarkOrbType=None CurrentPointValue=-25 .*IsDarkVoided=True").Count);
+		Assert.Equal(2, Regex.Matches(output.Substring(0, more), @"DragGroup/Orb\(Clone\) .*Type=None RareKind=None DarkOrbType=None CurrentPointValue=-25 .*IsDarkVoided=True").Count);
+		// Two more orbs picked into the voided group: it stays dark and every value stays negative.
+		Assert.Matches(@"^DragGroup#0 .*GroupPoints=0 .*GroupIsDark=True", output.Substring(more));
+		Assert.Equal(6, Regex.Matches(output.Substring(more), @"DragGroup/Orb\(Clone\) .*CurrentPointValue=-25 ").Count);
 	}
 
 	[Fact]

@@ -78,13 +78,14 @@ public class LevelPlayTests
 	}
 
 	[Fact]
-	public void TimedLevelLostEarlyEarnsNoTimeCreditsAndIsNotCompleted()
+	public void TimedLevelLostEarlyEarnsNoTimeCreditsAndIsNotCompletedButKeepsAnEarlierCompletion()
 	{
 		string output = HostRun.Run(ToLevel1 + "set LevelManager PercentAccuracyToComplete -1; call LevelManager ReadyToPlay; wait 2; "
-			+ "call LevelManager AddToHealth -30; wait 1; show");
+			+ "call LevelManager AddToHealth -30; wait 1; show; call LevelManager FinishedGame; wait 3; show GameManager Levels", PlayAndMenuTests.Save("LevelDifficultyCompleted_1_0=1"));
 		Assert.Contains("Credits for time : 0", output);
 		Assert.Contains("Level completed : False", output);
 		Assert.Contains("EndGameCompletedText: Level Not Completed", output);
+		Assert.Contains("Levels[1].DifficultyCompleted[0] = True", output);
 	}
 
 	[Fact]

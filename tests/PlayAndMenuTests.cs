@@ -11,7 +11,7 @@ using Xunit;
 public class PlayAndMenuTests
 {
 	// A returning player "p1" with the given saved int values, training off.
-	static string Save(params string[] ints)
+	internal static string Save(params string[] ints)
 	{
 		string save = HostRun.NewSave();
 		StringBuilder b = new StringBuilder("s\tPlayerID\tp1\ni\tp1_NewPlayerTraining\t0\n");
@@ -134,6 +134,8 @@ public class PlayAndMenuTests
 		Assert.True(output.IndexOf("Out of Credits") > output.IndexOf("BottomPlayerCredits/CostTextRef: 0"));
 		Assert.Contains("ActiveShufflesLeft=4 PlayerShufflesLeft=5 RareShufflesLeft=4", output);
 		Assert.Contains("UnspentResources=0", output);
+		// The free deal at zero credits spends nothing, so it shows no popup.
+		Assert.DoesNotContain("Out of Credits", Run("wait 3; call LevelThumb#1 Select true; call MenuManager ShowSelectAbilitySection; wait 3; show", Save("UnspentResources=0")));
 	}
 
 	[Collection("Engine")]
@@ -171,6 +173,9 @@ public class PlayAndMenuTests
 			Assert.Equal("2", drawn(0, 3, false));
 			Assert.Equal("0,1,2,3", drawn(6, -1, false));
 			Assert.Equal("0,2,3", drawn(6, 1, false));
+			// With only the card's own ability unlocked, it is dealt again.
+			gm.AllActiveAbilities = new List<Ability> { Card(Ability.AbilityRareness.Rare, false), Card(Ability.AbilityRareness.Normal, true) };
+			Assert.Equal("0", drawn(6, 0, false));
 		}
 
 		[Fact]

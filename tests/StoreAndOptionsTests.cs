@@ -44,7 +44,8 @@ public class StoreAndOptionsTests
 	[Fact]
 	public void Store_ItemsUnpaidPurchaseRestoreRewardAdAndMoreGames()
 	{
-		string o = HostRun.Run("wait 3; call Popup Cancel; call MenuManager SelectStoreSection; wait 3; show; call UIStoreItem#2 Buy; wait 1; show; call Popup Ok; call StoreController RestorePurchases; wait 1; call MenuManager ShowRewardAd; wait 3; show; call StoreController LaunchMoreGames");
+		// Ads asked for before the app has loaded are not ready.
+		string o = HostRun.Run("call MenuManager ShowRewardAd; call AdsManager ShowAd; wait 3; call Popup Cancel; call MenuManager SelectStoreSection; wait 3; show; call UIStoreItem#2 Buy; wait 1; show; call Popup Ok; call StoreController RestorePurchases; wait 1; call MenuManager ShowRewardAd; wait 3; show; call StoreController LaunchMoreGames");
 		Assert.Contains("CurrencyCostTextRef: 0.99", o);
 		Assert.Contains("CurrencyCostTextRef: 4.99", o);
 		Assert.Contains("Billing: purchase of android.credits_5000_noads left unpaid", o);
@@ -54,6 +55,7 @@ public class StoreAndOptionsTests
 		Assert.Contains("BottomPlayerCredits/CostTextRef: 30", o);
 		Assert.DoesNotContain("CostTextRef: 5025", o);
 		Assert.Contains("OpenURL: https://play.google.com/store/apps/developer?id=Orb+Sorter", o);
+		Assert.DoesNotContain("Exception", o);
 	}
 
 	[Fact]
