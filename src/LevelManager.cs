@@ -662,23 +662,23 @@ public class LevelManager : MonoBehaviour {
 			UseTestSettings = false;
 		}
 
-		bool pass = false;
+		bool returnToMenu = false;
 		// force selected abilities
 		if (PlayerController.controller.SelectedActiveAbilityIndex == -1 || 
 			PlayerController.controller.SelectedPlayerAbilityIndex == -1 ||
 			PlayerController.controller.SelectedRareAbilityIndex == -1) {
 			// Any unselected ability sends the player back to the menu. Test settings only
 			// override this when all three test kinds are set.
-			pass = true;
+			returnToMenu = true;
 		}
 		// if testing
 		if (UseTestSettings && TestActiveKind != Ability.AbilityActiveKind.None && 
 			TestAbilityKind != Ability.AbilityPlayerKind.None &&
 			TestRareKind != Ability.AbilityRareKind.None ) {
-			pass = false;
+			returnToMenu = false;
 		}
 		
-		if (pass) { // abilities have not been selected
+		if (returnToMenu) { // abilities have not been selected
 			Debug.Log("No abilities selected, returning to menu!");
 			GoToMenu();
 			return;
@@ -805,7 +805,7 @@ public class LevelManager : MonoBehaviour {
 		SoundController.controller.PlayRandomSoundTrack();
 
 		// Button index 0 selects Timed, and any other index selects Survival.
-		_currentLevelMode = (LevelMode)( LevelTypeBtnGroup.SelectedIndex == 0 ? 0 : 1);
+		_currentLevelMode = LevelTypeBtnGroup.SelectedIndex == 0 ? LevelMode.Timed : LevelMode.Survival;
 		if (UseTestSettings) {
 			_currentLevelMode = TestLevelMode;
 		}
@@ -829,8 +829,8 @@ public class LevelManager : MonoBehaviour {
 		DragGroup.instance.Setup();
 
 		GameManager.LevelDifficulty currentDifficulty = (UseTestSettings && TestDifficulty) ? TestDifficultySetting : PlayerController.controller.SelectedLevelDifficulty;
-		// Training always uses difficulty 0.
-		currentDifficulty = (GameManager.LevelDifficulty)(PlayerController.controller.NewPlayerTraining ? 0 : (int)currentDifficulty );
+		// Training always uses Beginner.
+		currentDifficulty = PlayerController.controller.NewPlayerTraining ? GameManager.LevelDifficulty.Beginner : currentDifficulty;
 		// The first settings entry is the fallback when no entry matches the difficulty.
 		_levelSettings = Level.instance.DifficultyLevelSettings[ 0 ];
 		// get correct level difficulty based on selected difficulty level in settings
@@ -1241,10 +1241,10 @@ public class LevelManager : MonoBehaviour {
 		if (PlayerController.controller.NewPlayerTraining) {
 			// Each training popup pauses the game without showing the pause popup.
 			Pause(false);
-			DataController.XMLField[] param = DataController.controller.gameData.training.field;
+			DataController.XMLField[] trainingFields = DataController.controller.gameData.training.field;
 			// The training step enum value is used directly as an index into the training XML
 			// fields, so the field order must match the TrainingStep order.
-			string fieldText = param[(int)PlayerController.controller.NewPlayerTrainingStep].Name;
+			string fieldText = trainingFields[(int)PlayerController.controller.NewPlayerTrainingStep].Name;
 
 			replaceText = GetTrainingText(replaceText);
 
@@ -1252,8 +1252,8 @@ public class LevelManager : MonoBehaviour {
 				// Only the "{0}" placeholder is replaced.
 				fieldText = fieldText.Replace("{0}", replaceText);
 			}
-			string btnText = DataController.controller.GetTextField("training");
-			ShowPopup(btnText, fieldText, true, true, false, false, HideTrainingPopup, StopTraining);
+			string titleText = DataController.controller.GetTextField("training");
+			ShowPopup(titleText, fieldText, true, true, false, false, HideTrainingPopup, StopTraining);
 
 			// special cases
 			if (PlayerController.controller.NewPlayerTrainingStep == PlayerController.TrainingStep.ShowAbilities) {
@@ -1309,11 +1309,9 @@ public class LevelManager : MonoBehaviour {
 		RareIconFade.Stop();
 		HealthFade.Stop();
 
-		int curStep = (int)PlayerController.controller.NewPlayerTrainingStep;
-		// Steps up to index 6 chain straight into the next popup when OK is pressed. Later steps
+		// Steps up to GroupUp chain straight into the next popup when OK is pressed. Later steps
 		// wait for in-game triggers such as a time threshold or a collected orb.
-		int finalStep = 6;
- 		if (curStep <= finalStep) {
+ 		if (PlayerController.controller.NewPlayerTrainingStep <= PlayerController.TrainingStep.GroupUp) {
 			NextTrainingStep();
 		}
 
@@ -1443,10 +1441,9 @@ public class LevelManager : MonoBehaviour {
 
 			LeaderboardButtonTextRef.text = DataController.controller.GetTextField((_currentLevelMode == LevelMode.Survival) ? "besttimes" : "topscores");
 			
-			int diffInt = (int)_levelSettings.Difficulty;
 			// This sets the completed flag for this difficulty; a failed replay keeps an earlier
 			// completion.
-			GameManager.instance.Levels[GameManager.instance.CurrentLevel].DifficultyCompleted[diffInt] |= _levelCompleted;
+			GameManager.instance.Levels[GameManager.instance.CurrentLevel].DifficultyCompleted[(int)_levelSettings.Difficulty] |= _levelCompleted;
 			// if level completed and next level is locked, unlock it
 			if (_levelCompleted && GameManager.instance.CurrentLevel != GameManager.instance.Levels.Length - 1) {
 				if (!PlayerController.controller.NewPlayerTraining) {
@@ -1677,11 +1674,11 @@ public class LevelManager : MonoBehaviour {
 		// Each timer fires once its interval has passed since its last spawn. The pause handling
 		// shifts those stamps forward.
 		bool spawnRare = (Time.time - _lastRareSpawn) >= _spawnRareTime ? true : false;
-		int spawnIndex1 = UnityEngine.Random.Range(0, spawnerRef.Count);
+		int rareSpawnIndex = UnityEngine.Random.Range(0, spawnerRef.Count);
 		bool spawnDark = (Time.time - _lastDarkOrbSpawn) >= _darkOrbSpawnTime ? true : false;
-		int spawnIndex2 = UnityEngine.Random.Range(0, spawnerRef.Count);
+		int darkSpawnIndex = UnityEngine.Random.Range(0, spawnerRef.Count);
 		// correct the same position
-		if (spawnRare && spawnIndex1 == spawnIndex2) {
+		if (spawnRare && rareSpawnIndex == darkSpawnIndex) {
 			spawnDark = false;
 			_lastDarkOrbSpawn += 3f;
 		}
@@ -1722,7 +1719,7 @@ public class LevelManager : MonoBehaviour {
 				// Later orbs get lower sort values. With 10 active orbs, the next one gets 100 −
 				// 30 = 70.
 				orb.SortIndex = (100 - (_currentOrbCount * 3)); // in case orbs get into each other 
-				if (spawnRare && i == spawnIndex1) {
+				if (spawnRare && i == rareSpawnIndex) {
 					orb.Type = Orb.OrbType.None;
 					orb.RareKind = CurrentRareAbility.RareKind;
 					_lastRareSpawn = Time.time;
@@ -1735,7 +1732,7 @@ public class LevelManager : MonoBehaviour {
 					// This is cleared so that only one orb per wave becomes rare.
 					spawnRare = false;
 				}
-				if (spawnDark && i == spawnIndex2) {
+				if (spawnDark && i == darkSpawnIndex) {
 					orb.Type = Orb.OrbType.None;
 					orb.DarkOrbType = GetRandomDarkOrbType();
 					orb.FollowGroupOnDrag = GameManager.instance.GetDarkOrb(orb.DarkOrbType).FollowGroupOnDrag;
@@ -1839,7 +1836,7 @@ public class LevelManager : MonoBehaviour {
 		}
 		CurrentHealth += amount;
 		// Health stays between 0 and StartingHealth, so healing cannot exceed the start value.
-		CurrentHealth = Mathf.RoundToInt(Mathf.Clamp(CurrentHealth, 0, StartingHealth));
+		CurrentHealth = Mathf.Clamp(CurrentHealth, 0, StartingHealth);
 	}
 
 	/// <summary>
@@ -2057,9 +2054,9 @@ public class LevelManager : MonoBehaviour {
 	/// <param name="spriteIcon">Sprite icon.</param>
 	/// <param name="orbPosition">Orb position.</param>
 	public void FlashAbilityEffect (Color iconColor, Sprite spriteIcon, Vector3 orbPosition) {
-		FlashAbilityEffect ability = instance.SpawnPoolRef.Spawn("EffectFlashAbility", orbPosition, Quaternion.identity).gameObject.GetComponent<FlashAbilityEffect>();
-		if (ability) {
-			ability.Fire(0.5f, orbPosition, iconColor, spriteIcon);
+		FlashAbilityEffect flashEffect = instance.SpawnPoolRef.Spawn("EffectFlashAbility", orbPosition, Quaternion.identity).gameObject.GetComponent<FlashAbilityEffect>();
+		if (flashEffect) {
+			flashEffect.Fire(0.5f, orbPosition, iconColor, spriteIcon);
 		}
 	}
 
