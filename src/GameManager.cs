@@ -500,21 +500,21 @@ public class GameManager : MonoBehaviour
 	// Get random ability
 	public Ability GetRandomAbility(Ability.AbilityType getType, int currentShuffleCount, int ignoreIndex = -1, bool includeLocked = false)
 	{	
-		int getRandomAbilityIndex = 0;
+		int minRarenessIndex = 0;
 
 		// Maps the shuffle count to a minimum rareness index: 4 or 5 gives Rare (1), 2 or 3 Epic
 		// (2), 0 or 1 Legendary (3); any other count stays at Normal (0).
 		if(currentShuffleCount == 4 || currentShuffleCount == 5)
 		{
-			getRandomAbilityIndex = 1;	// rare
+			minRarenessIndex = (int)Ability.AbilityRareness.Rare;
 		}
 		else if(currentShuffleCount == 2 || currentShuffleCount == 3)
 		{
-			getRandomAbilityIndex = 2;	// epic
+			minRarenessIndex = (int)Ability.AbilityRareness.Epic;
 		}
 		else if(currentShuffleCount == 0 || currentShuffleCount == 1)
 		{		
-			getRandomAbilityIndex = 3;	// legendary
+			minRarenessIndex = (int)Ability.AbilityRareness.Legendary;
 		}
 
 		Ability randomAbility = null;
@@ -551,7 +551,7 @@ public class GameManager : MonoBehaviour
 		}
 
 		// Make sure we have the rareness to get the ability
-		for(; !CheckForRareness[getRandomAbilityIndex]; getRandomAbilityIndex--)
+		for(; !CheckForRareness[minRarenessIndex]; minRarenessIndex--)
 		{
 			// Keep subtracting until we find the rareness count available
 		}
@@ -566,7 +566,7 @@ public class GameManager : MonoBehaviour
 			if(includeLocked || !randomAbility.Values[randomAbility.ValueIndex].IsLocked)
 			{
 				// Check if not the ignore index and rareness count matches
-				if(i != ignoreIndex && (int)randomAbility.Values[randomAbility.ValueIndex].Rareness >= getRandomAbilityIndex)
+				if(i != ignoreIndex && (int)randomAbility.Values[randomAbility.ValueIndex].Rareness >= minRarenessIndex)
 				{
 					getValidAbilityIndexes.Add(i);
 				}
@@ -580,8 +580,7 @@ public class GameManager : MonoBehaviour
 		}
 
 		// Return fully random ability from the valid list
-		Ability returnAbility = abilities[getValidAbilityIndexes[UnityEngine.Random.Range(0, getValidAbilityIndexes.Count)]];
-		return returnAbility;
+		return abilities[getValidAbilityIndexes[UnityEngine.Random.Range(0, getValidAbilityIndexes.Count)]];
 	}
 		
 	// Get total unlocked abilities

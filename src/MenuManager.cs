@@ -260,7 +260,7 @@ public class MenuManager : MonoBehaviour {
 				"from", 1,
 				"to", 0,
 				"time", 0.5f,
-				"onupdate", (Action<object>)((value) => { MenuUI.alpha =(System.Single)value; }),
+				"onupdate", (Action<object>)((value) => { MenuUI.alpha =(float)value; }),
 				"oncomplete", "OnDoneFadingOut"
 			)
 		);
@@ -434,10 +434,10 @@ public class MenuManager : MonoBehaviour {
 	}
 
 	private void OnNextTrainingStep() {
-		// Steps below 2 each show a popup whose OK leads to the next step; once the step reaches 2
-		// the game starts. The step is incremented after the popup is set up, so the popup shows
-		// the text for the current step.
-		if ((int)PlayerController.controller.NewPlayerTrainingStep < 2) {
+		// Steps before ShowAbilities each show a popup whose OK leads to the next step; once the step
+		// reaches ShowAbilities the game starts. The step is incremented after the popup is set up, so
+		// the popup shows the text for the current step.
+		if (PlayerController.controller.NewPlayerTrainingStep < PlayerController.TrainingStep.ShowAbilities) {
 			ShowPopup(	DataController.controller.GetTextField("training"), 
 						GetTrainingText(PlayerController.controller.NewPlayerTrainingStep), 
 						true, true, false, true, OnNextTrainingStep, StopTraining);
@@ -677,7 +677,7 @@ public class MenuManager : MonoBehaviour {
 		int shuffleCount = GetShuffleCount(card.Type);
 		// Clamped so a stored count above MaxShuffleCount cannot give a negative shift in the cost
 		// formula below.
-		shuffleCount = Mathf.Clamp(shuffleCount, 0, (int)GameManager.instance.MaxShuffleCount);
+		shuffleCount = Mathf.Clamp(shuffleCount, 0, GameManager.instance.MaxShuffleCount);
 
 		if (card.ShufflesLeft && shuffleCount > 0) {
 
@@ -695,7 +695,7 @@ public class MenuManager : MonoBehaviour {
 			}
 
 			// Set cost of the next shuffle			
-			int shuffleCost = (GameManager.instance.StartingShuffleCost << ((int)GameManager.instance.MaxShuffleCount - shuffleCount));
+			int shuffleCost = (GameManager.instance.StartingShuffleCost << (GameManager.instance.MaxShuffleCount - shuffleCount));
 			card.CreditCostRef.SetAmount(shuffleCost);
 		} else {
 			card.ShufflesLeft = false;
@@ -706,13 +706,13 @@ public class MenuManager : MonoBehaviour {
 		// The chosen index and remaining count are written back so reopening the section shows the
 		// same cards without shuffling again.
 		if (card.Type == Ability.AbilityType.Active) {
-			PlayerController.controller.SelectedActiveAbilityIndex = (int)ability.AbilityIndex;
+			PlayerController.controller.SelectedActiveAbilityIndex = ability.AbilityIndex;
 			PlayerController.controller.ActiveShufflesLeft = shuffleCount;
 		} else if (card.Type == Ability.AbilityType.Player) {
-			PlayerController.controller.SelectedPlayerAbilityIndex = (int)ability.AbilityIndex;
+			PlayerController.controller.SelectedPlayerAbilityIndex = ability.AbilityIndex;
 			PlayerController.controller.PlayerShufflesLeft = shuffleCount;
 		} else if (card.Type == Ability.AbilityType.Rare) {
-			PlayerController.controller.SelectedRareAbilityIndex = (int)ability.AbilityIndex;
+			PlayerController.controller.SelectedRareAbilityIndex = ability.AbilityIndex;
 			PlayerController.controller.RareShufflesLeft = shuffleCount;
 		}
 	}
