@@ -255,9 +255,8 @@ public class Orb : MonoBehaviour {
 			// Award regular points based on a multiplier.
 			int pointValue = CurrentPointValue * CurrentMultiplier * GroupMultiplier;
 
-			// Comparing enum names gives the same result as comparing the values. Having no vortex
-			// counts as a wrong colour and costs one health.
-			if(SuckedUpVortex == null || Type.ToString() != SuckedUpVortex.Type.ToString()) {
+			// Having no vortex counts as a wrong colour and costs one health.
+			if(SuckedUpVortex == null || Type != SuckedUpVortex.Type) {
 				
 				pointValue *= LevelManager.instance.IncorrectOrbMultiplier;
 				

@@ -63,7 +63,7 @@ public class PlayerAbility : MonoBehaviour
 
     public virtual List<Orb> FilterOrbsBasedOnType(RaycastHit2D[] hits, Orb.OrbType filterType)
     {
-        List<Orb> _foundOrbs = new List<Orb>();
+        List<Orb> foundOrbs = new List<Orb>();
 
         if (hits.Length > 0)
         {
@@ -79,14 +79,14 @@ public class PlayerAbility : MonoBehaviour
                     {
                         if (orb.Type == filterType || filterType == Orb.OrbType.None)
                         {
-                            _foundOrbs.Add(orb);
+                            foundOrbs.Add(orb);
                         }
                     }
                 }
             }
         }
 
-        return _foundOrbs;
+        return foundOrbs;
     }
 
     #endregion
@@ -109,16 +109,16 @@ public class PlayerAbility : MonoBehaviour
     {
         lineRenderer.enabled = true;
 
-        var positionCount = Vector3.Distance( startPos, endPos);
+        var distance = Vector3.Distance( startPos, endPos);
         // e.g. distance 5 at 2 segments per unit gives 10 segments, raised to minSegments if
         // lower.
-        var segmentCount = (Mathf.RoundToInt(segmentsPerUnit* positionCount));
+        var segmentCount = (Mathf.RoundToInt(segmentsPerUnit* distance));
         segmentCount = segmentCount < minSegments ? minSegments : segmentCount;
 
-        // From here positionCount holds the length of one segment, not the total distance.
-        positionCount /= segmentCount;
+        // From here distance holds the length of one segment, not the total distance.
+        distance /= segmentCount;
 
-        var vertexDistance = positionCount;
+        var vertexDistance = distance;
         var vertexPos = startPos;
           
         lineRenderer.SetVertexCount(segmentCount);
@@ -137,7 +137,7 @@ public class PlayerAbility : MonoBehaviour
 
             lineRenderer.SetPosition(i, vertexPos);
 
-            vertexDistance += positionCount;
+            vertexDistance += distance;
         }
         lineRenderer.SetPosition(segmentCount - 1, endPos);
     }
